@@ -1,0 +1,59 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// 执行空袭镜头得触发器
+/// </summary>
+public class AirAssaultTrigger : BaseTrigger
+{
+	// 暗部得摄像机ID
+	public int assaultCameraID = 0;
+
+	/// <summary>
+	/// 执行空袭得列表
+	/// </summary>
+	public readonly List<Transform> assaultList = new List<Transform> ();
+
+	void Start ()
+	{
+		// Only child BeAirAssaultTriggers active at Start are hooked up; ones added or activated
+		// later never report to this list.
+		BeAirAssaultTrigger[] triggers = this.GetComponentsInChildren<BeAirAssaultTrigger> ();
+		for (int i = triggers.Length - 1; i >= 0; i--) {
+			BeAirAssaultTrigger trigger = triggers[i];
+			trigger.onTriggerEnter += OnBeAirAssaultEnter;
+			trigger.onTriggerExit += OnBeAirAssaultExit;
+		}
+	}
+
+	#region
+	/// <summary>
+	/// Raises the be air assault enter event.
+	/// </summary>
+	/// <param name="target">Target.</param>
+	void OnBeAirAssaultEnter (GameObject target)
+	{
+		// 存在，则不用添加
+		if (assaultList.Contains (target.transform.root)) {
+			// Entries are root transforms, so several colliders under one root make only one
+			// entry.
+			return;
+		}
+		// 添加之
+		assaultList.Add (target.transform.root);
+	}
+
+	/// <summary>
+	/// Raises the be air assault exit event.
+	/// </summary>
+	/// <param name="target">Target.</param>
+	void OnBeAirAssaultExit (GameObject target)
+	{
+		if (!assaultList.Contains (target.transform.root)) {
+			return;
+		}
+		// 如果存在移除它
+		assaultList.Remove (target.transform.root);
+	}
+	#endregion
+}
