@@ -268,7 +268,7 @@ public class AssetPackManagerEx
         }
         catch (System.Exception e)
         {
-            MyLog.DebugLogException(e);
+            LogForThread.DebugLogException(e);
         }
 
         return false;

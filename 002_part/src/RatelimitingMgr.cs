@@ -160,7 +160,7 @@ public static class RatelimitingMgr
             }
             catch(Exception e)
             {
-                MyLog.DebugLogException(e);
+                LogForThread.DebugLogException(e);
             }
         }
     }
@@ -209,7 +209,7 @@ public static class RatelimitingMgr
             }
             catch (Exception e)
             {
-                MyLog.DebugLogException(e);
+                LogForThread.DebugLogException(e);
             }
         }
     }
