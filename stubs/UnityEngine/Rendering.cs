@@ -12,7 +12,10 @@ namespace UnityEngine
 	public sealed partial class Shader : Object
 	{
 		static readonly Dictionary<string, Shader> known = new Dictionary<string, Shader>();
+		static readonly Dictionary<string, int> queues = new Dictionary<string, int> { { "Background", 1000 }, { "Geometry", 2000 }, { "AlphaTest", 2450 }, { "Transparent", 3000 }, { "Overlay", 4000 } };
 		internal string source;
+		// From the source's "Queue" tag, e.g. "Transparent+3" is 3003; Geometry when there is none.
+		public int renderQueue { get; private set; } = 2000;
 
 		// A shader is known once a material's source has declared it.
 		public static Shader Find(string name) { return known.TryGetValue(name, out Shader s) ? s : null; }
@@ -21,6 +24,9 @@ namespace UnityEngine
 		{
 			Match m = Regex.Match(source, "Shader\\s*\"([^\"]*)\"");
 			var shader = new Shader { name = m.Success ? m.Groups[1].Value : "", source = source };
+			Match q = Regex.Match(source, "\"Queue\"\\s*=\\s*\"(\\w+)([+-]\\d+)?\"");
+			if (q.Success && queues.ContainsKey(q.Groups[1].Value))
+				shader.renderQueue = queues[q.Groups[1].Value] + (q.Groups[2].Success ? int.Parse(q.Groups[2].Value) : 0);
 			known[shader.name] = shader;
 			return shader;
 		}
@@ -33,14 +39,16 @@ namespace UnityEngine
 		Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
 		Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 		public Shader shader;
-		public int renderQueue = 2000;
+		int queue = -1;
+		// -1 (the default) follows the shader's queue, as in Unity.
+		public int renderQueue { get { return queue >= 0 ? queue : shader != null ? shader.renderQueue : 2000; } set { queue = value; } }
 
 		public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
 		public Material(string contents) : this(Shader.Declare(contents)) { }
 		public Material(Material source)
 		{
 			shader = source.shader;
-			renderQueue = source.renderQueue;
+			queue = source.queue;
 			name = source.name;
 			colors = new Dictionary<string, Color>(source.colors);
 			textures = new Dictionary<string, Texture>(source.textures);
