@@ -193,10 +193,9 @@ public class EffectTests
 	[Fact]
 	public void ReadArrayTextureReadsTheSheetInEachOrder()
 	{
-		// U2D and D2U as the first commit computes them (ReadArrayTexture.cs:203): on 3 columns cell 1 twice, cell 4 never.
 		var orders = new Dictionary<ReadArrayTexture.ReadOrder, string> {
 			{ ReadArrayTexture.ReadOrder.L2R, "0 1 2 3 4 5" }, { ReadArrayTexture.ReadOrder.R2L, "5 4 3 2 1 0" },
-			{ ReadArrayTexture.ReadOrder.U2D, "0 3 1 1 5 2" }, { ReadArrayTexture.ReadOrder.D2U, "2 5 1 1 3 0" } };
+			{ ReadArrayTexture.ReadOrder.U2D, "0 3 1 4 2 5" }, { ReadArrayTexture.ReadOrder.D2U, "5 2 4 1 3 0" } };
 		foreach (var order in orders)
 			Assert.Equal(order.Value, Play(SheetAnimation(order.Key, ReadArrayTexture.Mode.pixel), 6));
 	}
@@ -283,8 +282,7 @@ public class EffectTests
 	[Fact]
 	public void UGUIAutoAdpteChoosesWidthOrHeightByScreen()
 	{
-		// As the first commit decides: width (0) for the wide screen, though its comment (UGUIAutoAdpte.cs:24) says height.
-		foreach (var screen in new[] { (2436, 1125, 0f), (1024, 768, 1f) })
+		foreach (var screen in new[] { (2436, 1125, 1f), (1024, 768, 0f) })
 		{
 			Screen.width = screen.Item1;
 			Screen.height = screen.Item2;

@@ -200,11 +200,11 @@ public class ReadArrayTexture : MonoBehaviour
 
                         // Walks down each column before moving right, e.g. on a 2x3 sheet slot 1
                         // maps to cell 3, the first cell of the second row.
-                        m_pixesIndex[i * m_column + j] = j % m_row * m_column + (j + i * m_column) / m_row;
+                        m_pixesIndex[i * m_column + j] = (j + i * m_column) % m_row * m_column + (j + i * m_column) / m_row;
                        
                         break;
                     case ReadOrder.D2U:
-                        m_pixesIndex[i * m_column + j] = (m_column - j - 1) % m_row * m_column + (m_column * (m_row - i) - j - 1) / m_row;
+                        m_pixesIndex[i * m_column + j] = (m_column * (m_row - i) - j - 1) % m_row * m_column + (m_column * (m_row - i) - j - 1) / m_row;
                         break;
                 }
 

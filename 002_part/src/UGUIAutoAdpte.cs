@@ -22,7 +22,7 @@ public class UGUIAutoAdpte : MonoBehaviour{
 		
 		if(canvas != null){
 			// Example: a 2436x1125 screen gives 0.548 against 0.667, so the canvas matches height.
-			if(scaleX>scaleY ){
+			if(scaleX<scaleY ){
 				canvas.matchWidthOrHeight = 1;
 			}else{
 				canvas.matchWidthOrHeight = 0;
