@@ -89,6 +89,12 @@ public class ClimbTrigger : MonoBehaviour
 		}
 	}
 
+	private void OnDrawGizmos ()
+	{
+		GetTransName ();
+		DrawMeshNow ();
+	}
+
 	/// <summary>
 	/// 获取路径位置的名字 编辑器使用
 	/// </summary>
