@@ -205,9 +205,7 @@ public class DecodeTextVersionEx : DecodeEx
         SetValue(builder, OPEN_ASSET, version.OpenAssetLoad ? "1" : "0");
         SetValue(builder, HIGH_ENTER, version.HigherThanRemoteCanEnter ? "1" : "0");
         SetValue(builder, URL, version.Url);
-        // A bool is appended as "True"/"False", while the reader expects "1", so this flag reads
-        // back as false after a round trip.
-        SetValue(builder, DOWN_BG, version.DownLoadByBG);
+        SetValue(builder, DOWN_BG, version.DownLoadByBG ? "1" : "0");
         return builder.ToString();
     }
 
