@@ -11,7 +11,7 @@ namespace UnityEngine
 {
 	public static partial class Engine
 	{
-		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
 		public static void RunFrame(float deltaTime)
 		{
@@ -53,7 +53,7 @@ namespace UnityEngine
 
 		internal static MethodInfo FindMethod(Type type, string name)
 		{
-			string key = type.FullName + ":" + name;
+			var key = (type, name);
 			if (!methods.TryGetValue(key, out MethodInfo m))
 			{
 				for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
