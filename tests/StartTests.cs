@@ -286,6 +286,8 @@ public class StartTests : IDisposable
 	{
 		Boot(l => l.m_playerCG = true);
 		Assert.Single(log, l => l.StartsWith("PlayFullScreenMovie ") && l.EndsWith(".mp4"));
+		PlayCG.Instance.Play("intro.mp4", Color.black, FullScreenMovieControlMode.Hidden, FullScreenMovieScalingMode.Fill);
+		Assert.Equal("PlayFullScreenMovie intro.mp4", log.Last());
 		Engine.Reset();
 		log.Clear();
 		Boot();

@@ -20,7 +20,7 @@ public class PlayCG
     /// </summary>
     public void Play(string name, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
     {
-        Handheld.PlayFullScreenMovie("ACBF_Logo_Ubisoft_Logo_Short_FINAL_Split~2.mp4",
+        Handheld.PlayFullScreenMovie(name,
                                      bgColor,
                                      controlMode,
                                      scalingMode);
