@@ -45,7 +45,6 @@ namespace UnityEngine
 	public static partial class Debug
 	{
 		public static void Log(object message) { Application.Log(message + "", "", LogType.Log); }
-		public static void LogWarning(object message) { Application.Log(message + "", "", LogType.Warning); }
 		public static void LogError(object message) { Application.Log(message + "", "", LogType.Error); }
 		public static void LogException(Exception exception) { Application.Log(exception.GetType().Name + ": " + exception.Message, exception.StackTrace, LogType.Exception); }
 	}

@@ -137,8 +137,6 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
 		public static int frameCount { get; internal set; }
-		public static float realtimeSinceStartup { get { return (float)(DateTime.Now - Process.start).TotalSeconds; } }
-		static class Process { internal static readonly DateTime start = DateTime.Now; }
 	}
 
 	public partial class YieldInstruction { }

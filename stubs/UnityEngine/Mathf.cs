@@ -5,12 +5,10 @@ namespace UnityEngine
 	{
 		public const float PI = (float)System.Math.PI;
 		public const float Deg2Rad = PI / 180f;
-		public const float Rad2Deg = 180f / PI;
 
 		public static float Sqrt (float f) { return (float)System.Math.Sqrt (f); }
 		public static float Sin (float f) { return (float)System.Math.Sin (f); }
 		public static float Cos (float f) { return (float)System.Math.Cos (f); }
-		public static float Atan2 (float y, float x) { return (float)System.Math.Atan2 (y, x); }
 		public static float Abs (float f) { return System.Math.Abs (f); }
 		public static float Floor (float f) { return (float)System.Math.Floor (f); }
 		public static float Min (float a, float b) { return a < b ? a : b; }

@@ -46,25 +46,6 @@ namespace UnityEngine
 
 		public static Quaternion Euler (Vector3 euler) { return Euler (euler.x, euler.y, euler.z); }
 
-		public Vector3 eulerAngles {
-			get {
-				// Terms of the rotation matrix R = Ry * Rx * Rz; yaw is taken from R * Rz(-roll), so it
-				// stays right near pitch +-90, where roll is set to 0.
-				float r00 = 1 - 2 * (y * y + z * z), r01 = 2 * (x * y - w * z), r10 = 2 * (x * y + w * z), r11 = 1 - 2 * (x * x + z * z);
-				float r12 = 2 * (y * z - w * x), r20 = 2 * (x * z - w * y), r21 = 2 * (y * z + w * x);
-				float cp = Mathf.Sqrt (r10 * r10 + r11 * r11), ex = Mathf.Atan2 (-r12, cp);
-				float ez = cp > 1E-06f ? Mathf.Atan2 (r10, r11) : 0, cz = Mathf.Cos (ez), sz = Mathf.Sin (ez);
-				float ey = Mathf.Atan2 (sz * r21 - cz * r20, cz * r00 - sz * r01);
-				return new Vector3 (Deg360 (ex), Deg360 (ey), Deg360 (ez));
-			}
-		}
-
-		static float Deg360 (float rad)
-		{
-			float d = rad * Mathf.Rad2Deg;
-			return d < 0 ? d + 360 : d;
-		}
-
 		public static Quaternion LookRotation (Vector3 forward, Vector3 up)
 		{
 			var f = forward.normalized;

@@ -101,7 +101,6 @@ namespace UnityEngine
 
 		public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
 		public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
 		{
 			var block = new Color[blockWidth * blockHeight];
@@ -109,7 +108,6 @@ namespace UnityEngine
 				Array.Copy(pixels, (y + row) * width + x, block, row * blockWidth, blockWidth);
 			return block;
 		}
-		public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{
 			for (int row = 0; row < blockHeight; row++)
@@ -124,10 +122,6 @@ namespace UnityEngine
 		public Vector3[] vertices = new Vector3[0];
 		public Vector3[] normals = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
-		public Vector4[] tangents = new Vector4[0];
-		public Color[] colors = new Color[0];
-		public BoneWeight[] boneWeights = new BoneWeight[0];
-		public Matrix4x4[] bindposes = new Matrix4x4[0];
 
 		internal override Object CloneObject()
 		{
@@ -166,7 +160,6 @@ namespace UnityEngine
 			}
 			normals = sums.Select(n => n.normalized).ToArray();
 		}
-		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; submeshes = new List<int[]> { new int[0] }; }
 	}
 
 	public partial class Renderer : Component
@@ -222,8 +215,6 @@ namespace UnityEngine
 	public partial class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh;
-		public Transform[] bones = new Transform[0];
-		public Transform rootBone;
 	}
 
 	public sealed partial class MeshFilter : Component
