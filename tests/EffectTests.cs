@@ -149,15 +149,19 @@ public class EffectTests
 			Run(1f, 0.5f);
 			Assert.False(r.enabled);
 			var shown = new List<string>();
+			Texture2D cell = null;
 			for (int i = 0; i < 5 && go; i++)
 			{
 				Engine.RunFrame(0.5f);
-				Color c = ((Texture2D)r.material.mainTexture).GetPixel(0, 0);
+				cell = (Texture2D)r.material.mainTexture;
+				Color c = cell.GetPixel(0, 0);
 				shown.Add(c.r + ":" + c.a);
 			}
 			Assert.True(r.enabled);
 			Assert.Equal(loops == 1 ? "0:10 1:11 2:12 3:13" : "0:10 1:11 2:12 3:13 0:10", string.Join(" ", shown));
 			Assert.Equal(loops == -1, (bool)go);
+			// The cell texture it made goes with it.
+			Assert.Equal(loops == -1, (bool)cell);
 		}
 	}
 
@@ -198,6 +202,13 @@ public class EffectTests
 			{ ReadArrayTexture.ReadOrder.U2D, "0 3 1 4 2 5" }, { ReadArrayTexture.ReadOrder.D2U, "5 2 4 1 3 0" } };
 		foreach (var order in orders)
 			Assert.Equal(order.Value, Play(SheetAnimation(order.Key, ReadArrayTexture.Mode.pixel), 6));
+
+		// The cut cell textures go with the component.
+		var pixel = SheetAnimation(ReadArrayTexture.ReadOrder.L2R, ReadArrayTexture.Mode.pixel);
+		Play(pixel, 1);
+		Texture cell = pixel.GetComponent<Renderer>().material.mainTexture;
+		Object.Destroy(pixel.gameObject);
+		Assert.True(cell == null);
 	}
 
 	[Fact]

@@ -69,7 +69,10 @@ public class TriggerTests
 		a.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
 		b.SendMessage("OnCollisionEnter", new Collision(arm));
 		Assert.Equal(new[] { enemy.transform }, assault.assaultList);
+		// The enemy stays listed while one of its colliders is still inside.
 		b.SendMessage("OnTriggerExit", arm.GetComponent<Collider>());
+		Assert.Equal(new[] { enemy.transform }, assault.assaultList);
+		a.SendMessage("OnTriggerExit", enemy.GetComponent<Collider>());
 		Assert.Empty(assault.assaultList);
 	}
 
@@ -242,6 +245,10 @@ public class TriggerTests
 		var single = Inactive("single");
 		single.AddComponent<CombineChildren>();
 		Part(single.transform, Vector3.zero, red, 3);
+		// On an object with a mesh of its own, that mesh is merged and the object stays.
+		var self = Part(null, Vector3.zero, red, 3);
+		self.AddComponent<CombineChildren>();
+		Part(self.transform, Vector3.zero, red, 4);
 		group.SetActive(true);
 		single.SetActive(true);
 		Engine.RunFrame(0.1f);
@@ -259,6 +266,11 @@ public class TriggerTests
 		Assert.Equal(0, single.transform.childCount);
 		Assert.Equal(3, single.GetComponent<MeshFilter>().sharedMesh.vertexCount);
 		Assert.Same(red, single.GetComponent<Renderer>().sharedMaterial);
+
+		Assert.True(self != null);
+		Assert.Equal(0, self.transform.childCount);
+		Assert.Equal(7, self.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+		Assert.True(self.GetComponent<Renderer>().enabled);
 	}
 
 	[Fact]

@@ -12,8 +12,8 @@ public class CombineChildren : MonoBehaviour
 {
 	public void Start()
 	{
-		// Includes this object's own MeshFilter, so its mesh is merged and its GameObject
-		// destroyed along with the children.
+		// Includes this object's own MeshFilter, so its mesh is merged too; its renderer is turned
+		// off rather than its GameObject destroyed.
 		Component[] filters = GetComponentsInChildren( typeof( MeshFilter ) );
 		// Brings child world transforms into this object's local space, so the combined mesh lines
 		// up under this transform.
@@ -58,7 +58,10 @@ public class CombineChildren : MonoBehaviour
 				}
 				// Destroying happens after the loop, so the filters array is not read after its
 				// objects are gone.
-				delObj.Add( curRenderer.gameObject );
+				if( curRenderer.gameObject == gameObject )
+					curRenderer.enabled = false;
+				else
+					delObj.Add( curRenderer.gameObject );
 			}
 
 		}

@@ -98,6 +98,12 @@ public class CreateShaderParticleAdd : MonoBehaviour
         m_currentDepth = m_depth;
     } 
 
+    private void OnDestroy()
+    {
+        if (m_material != null)
+            Destroy(m_material);
+    }
+
     #endregion
 
 
@@ -144,6 +150,10 @@ public class CreateShaderParticleAdd : MonoBehaviour
             "\" " +
             m_shaderSubShaderDown;
 
+        // The material of the previous depth is dropped; HideAndDontSave keeps it from being
+        // unloaded otherwise.
+        if (m_material != null)
+            Destroy(m_material);
         m_material = new Material(shaderString);
         // HideAndDontSave keeps the runtime material out of scene saving and unloading.
         m_material.hideFlags = HideFlags.HideAndDontSave;

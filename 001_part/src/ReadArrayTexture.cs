@@ -233,22 +233,24 @@ public class ReadArrayTexture : MonoBehaviour
 
 
 
-        // The index wraps to m_startIndex, not 0, so cells before the start index play only in the
-        // first pass.
         m_index++;
-        if (m_index >= m_count)
-        {
-            m_index = m_startIndex;
-            ++m_curLoopNum;
-        }
 
-        // Stops after showing the start cell of the loop past the last one, hiding the object.
+        // Stops after showing the start cell of the loop past the last one, hiding the object. It
+        // is checked before the wrap, so a start index on the last cell stops too.
         if (m_index == m_startIndex + 1 && m_curLoopNum >= m_loopNum)
         {
             m_alpha = 0;
             GetComponent<Renderer>().material.SetColor("_Color", new Color(1, 1, 1, m_alpha));
             m_stop = true;
           
+        }
+
+        // The index wraps to m_startIndex, not 0, so cells before the start index play only in the
+        // first pass.
+        if (m_index >= m_count)
+        {
+            m_index = m_startIndex;
+            ++m_curLoopNum;
         }
 
 
@@ -356,6 +358,17 @@ public class ReadArrayTexture : MonoBehaviour
                 m_frame = 1;
             }
         }
+    }
+
+    /// <summary>
+    /// The per-cell textures of pixel mode belong to this component and go with it.
+    /// </summary>
+    void OnDestroy()
+    {
+        if (m_tempTexture == null)
+            return;
+        foreach (Texture2D tex in m_tempTexture)
+            Destroy(tex);
     }
 
     /// <summary>

@@ -129,4 +129,11 @@ public class TextureUVAnimation : MonoBehaviour {
 
 
     }
+
+    // The cell texture made in Start goes with this component.
+    void OnDestroy()
+    {
+        if (mTargetTex != null)
+            Destroy(mTargetTex);
+    }
 }
