@@ -89,24 +89,6 @@ public class FileStreamElement
     public List<BaseVector2Content> vector2ContentList = null;
     public List<BaseVector3Content> vector3ContentList = null;
 }
-/// <summary>
-/// Unity needs a ScriptableObject class in a file named after it to be saved as an asset.
-/// </summary>
-public class FileStreamHolder : ScriptableObject
-{
-    public List<FileStreamElement> content = null;
-    public List<int> KeyList = null;
-}
-
-public class SceneAssetMap : ScriptableObject
-{
-    public List<AssetInfo> udtList = new List<AssetInfo>();
-    public List<string> shaderList = new List<string>();
-    public List<string> textureList = new List<string>();
-    public List<string> materialList = new List<string>();
-    public List<AssetInfo> assetList = new List<AssetInfo>();
-    public string rootName;
-}
 
 [Serializable]
 public class AssetInfo
@@ -126,9 +108,4 @@ public class AssetInfo
     public int[] lightIndexs;
     public Vector4[] lightOffsets;
     public Bounds bounds;
-}
-
-public class ShaderConfigHolder : ScriptableObject
-{
-    public List<string> shaderList = new List<string>();
 }
