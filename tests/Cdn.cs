@@ -6,7 +6,8 @@ using System.Net.Sockets;
 using System.Threading;
 
 // Test helper: nginx (Debian's) on 127.0.0.1 with a prefix of its own and a free port, serving a folder the
-// test writes. Dispose stops it and removes the folder.
+// test writes; under /chunked/ without a length (ssi makes the body chunked), under /norange/ ignoring Range.
+// Dispose stops it and removes the folder.
 public sealed class Cdn : IDisposable
 {
 	readonly string prefix = Path.Combine(Path.GetTempPath(), "cdn-" + Guid.NewGuid().ToString("N"));
@@ -28,7 +29,9 @@ public sealed class Cdn : IDisposable
 		File.WriteAllText(conf, "master_process off; user root; error_log logs/error.log; pid logs/nginx.pid;\n" +
 			"events { worker_connections 64; }\n" +
 			"http { access_log off; default_type application/octet-stream; client_body_temp_path logs; proxy_temp_path logs; fastcgi_temp_path logs;\n" +
-			"  server { listen 127.0.0.1:" + Port + "; root " + Root + "; } }\n");
+			"  server { listen 127.0.0.1:" + Port + "; root " + Root + ";\n" +
+			"    location /chunked/ { alias " + Root + "/; ssi on; ssi_types *; }\n" +
+			"    location /norange/ { alias " + Root + "/; max_ranges 0; } } }\n");
 		nginx = Process.Start(new ProcessStartInfo("nginx", "-p " + prefix + " -c " + conf + " -g \"daemon off;\"") { UseShellExecute = false });
 		for (int i = 0; i < 100; i++)
 		{

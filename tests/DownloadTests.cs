@@ -43,12 +43,18 @@ public class DownloadTests : IDisposable
 	{
 		foreach (bool async in new[] { true, false })
 		{
-			string path = Path.Combine(dir, "pack" + async);
+			// Into a folder not made yet.
+			string path = Path.Combine(dir, "new" + async, "pack");
 			var load = Get(url, path, async, false);
 			Assert.True(load.Result);
 			Assert.Equal(data, File.ReadAllBytes(path));
 			Assert.Equal(data.Length, load.TotalSize);
 			Assert.Equal(data.Length, load.DoneSize);
+
+			// A body sent without a length is complete at its end.
+			string chunked = Path.Combine(dir, "chunked" + async);
+			Assert.True(Get(cdn.Url + "/chunked/assets/pack.x", chunked, async, false).Result);
+			Assert.Equal(data, File.ReadAllBytes(chunked));
 		}
 	}
 
@@ -85,6 +91,12 @@ public class DownloadTests : IDisposable
 			Assert.Equal(resumed, File.ReadAllBytes(copy));
 			Assert.Equal(data.Length, load.DoneSize);
 			Assert.Equal(data.Length, load.TotalSize);
+
+			// A server that ignores the range sends the whole file, which replaces the part.
+			string whole = Path.Combine(dir, "whole" + async);
+			File.WriteAllBytes(whole, new byte[part]);
+			Assert.True(Get(cdn.Url + "/norange/assets/pack.x", whole, async, true).Result);
+			Assert.Equal(data, File.ReadAllBytes(whole));
 		}
 	}
 

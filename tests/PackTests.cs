@@ -62,6 +62,24 @@ public class PackTests : IDisposable
 			Assert.Equal("beta", File.ReadAllText(Out("sub/b.txt")));
 			Assert.Equal(new[] { "a.txt", "sub\\b.txt" }, task.WriteFileList);
 			Assert.Equal(2, Directory.GetFiles(Path.Combine(dir, "out"), "*", SearchOption.AllDirectories).Length);
+
+			// A paused download writes nothing until it continues.
+			string paused = Path.Combine(dir, "paused.pack");
+			var info = new AssetInfoEx(cdn.Url + "/p.pack", paused, pack.Length, false, false);
+			using (var synchro = new HttpDownloadSynchro())
+			{
+				synchro.Pause();
+				long down = 0;
+				bool done = false;
+				var thread = new Thread(() => done = synchro.DownloadAssetInfo(info, false, ref down));
+				thread.Start();
+				Thread.Sleep(500);
+				Assert.Equal(0, info.WriteSize());
+				synchro.Continue();
+				thread.Join();
+				Assert.True(done);
+				Assert.Equal(pack, File.ReadAllBytes(paused));
+			}
 		}
 	}
 
@@ -129,6 +147,15 @@ public class PackTests : IDisposable
 			Assert.True(task.CompressFile(null, out percent));
 			Assert.Equal("alpha", File.ReadAllText(Out("a.txt")));
 		}
+
+		// An entry written without a temp path is deleted at its local path.
+		string local = Path.Combine(dir, "bad.pack");
+		var info = new AssetInfoEx("", local, 1, false, false);
+		info.CalculateHasDown(false);
+		info.AddDate(new byte[1], 0, 1);
+		Assert.True(info.Completed());
+		info.DeletedFile();
+		Assert.False(File.Exists(local));
 	}
 
 	[Fact]

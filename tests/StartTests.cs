@@ -281,6 +281,38 @@ public class StartTests : IDisposable
 		Assert.False(Tips.gameObject.activeSelf);
 	}
 
+	[Theory, InlineData(true), InlineData(false)]
+	public void DialogWhosePanelFailedToLoadLoadsItOnTheNextOpen(bool useWWW)
+	{
+		string panel = Streaming("assets/uiresources/panel/panel_ui_loadassetmsb.x");
+		string text = File.ReadAllText(panel);
+		File.Delete(panel);
+		Remote("1.0.0");
+		Boot(l => { l.delayCloseLoading = 100; l.GetComponent<Config>().UseWWWLoadAsset = useWWW; });
+		RunUntil(() => Logged("ActionRecord PreLoad"));
+		loading.ShowNetUnconnectBox(null, p => { });
+		for (int i = 0; i < 5; i++) Engine.RunFrame(0.05f);
+		Assert.False(Dialog.IsOpen);
+		File.WriteAllText(panel, text);
+		loading.ShowNetUnconnectBox(null, p => { });
+		RunUntil(() => Dialog.IsOpen);
+	}
+
+	[Fact]
+	public void StreamingPathsCarryTheFileSchemeWhereWWWNeedsIt()
+	{
+		try
+		{
+			foreach (var platform in new[] { RuntimePlatform.WindowsPlayer, RuntimePlatform.IPhonePlayer })
+			{
+				Application.platform = platform;
+				Assert.StartsWith("file://", GameRoot.StreamAssetPath());
+				Assert.Equal(GameRoot.StreamAssetPath() + "/assets/a.x", LoadingScript.GetPath("assets/a", ".x", true));
+			}
+		}
+		finally { Application.platform = RuntimePlatform.LinuxPlayer; }
+	}
+
 	[Fact]
 	public void IntroMoviePlaysOnlyWhenSet()
 	{

@@ -255,8 +255,10 @@ public class AssetInfoEx : IDisposable
     {
         if (ignore)
             return;
-        if (File.Exists(localPathTemp))
-            File.Delete(localPathTemp);
+        // Without a temp path the data was written straight to the local path.
+        string path = useTempPath ? localPathTemp : localPath;
+        if (File.Exists(path))
+            File.Delete(path);
     }
 
     public void MoveTempPathToLocal()

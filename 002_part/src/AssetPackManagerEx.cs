@@ -225,8 +225,16 @@ public class AssetPackManagerEx
     {
         _xmlServerVersion = remote;
         _xmlLocalVersion = local;
-        // Progress is reset, but _packTasks keeps its entries.
+        // Progress is reset, but _packTasks keeps its entries, which CheckAssets does not count
+        // again: their totals are counted here.
         _progress = new UpdateProgress();
+        foreach (KeyValuePair<string, AssetPackDownloadTaskEx> item in _packTasks)
+        {
+            _progress.totalSize += item.Value.TotalSize;
+            if (item.Value.TaskType == eAssetTaskType.New) _progress.totalSizeNew += item.Value.TotalSize;
+            else if (item.Value.TaskType == eAssetTaskType.Update) _progress.totalSizeMD5 += item.Value.TotalSize;
+            else _progress.totalSizeFoeceUpdate += item.Value.TotalSize;
+        }
     }
 
     public void RegistSetPackVersion(UpdateAssetsCallback eventFunction)

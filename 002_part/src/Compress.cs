@@ -44,6 +44,7 @@ public class Compress : IDisposable
         // 32-character string.
         MD5CryptoServiceProvider md5CSP = new MD5CryptoServiceProvider();
         byte[] availByte = md5CSP.ComputeHash(stream);
+        md5CSP.Dispose();
         string md5Code = string.Empty;
         for (int i = 0; i < availByte.Length; i++)
         {

@@ -56,6 +56,7 @@ public class DecodeEx
 
     public static void DebugLogException(Exception ex)
     {
+        LogForThread.DebugLogException(ex);
     }
 
     public static void DebugLogException(string msg)

@@ -54,7 +54,7 @@ public class DecodeExistFile : DecodeEx
 		try
 		{
 			string directory = Path.GetDirectoryName(path);
-			if(!Directory.Exists(directory))
+			if(!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
 			{
 				Directory.CreateDirectory(directory);
 			}

@@ -71,7 +71,7 @@ public class DecodeTextConfigEx : DecodeEx
         try
         {
             string directory = Path.GetDirectoryName(path);
-            if(!Directory.Exists(directory))
+            if(!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }

@@ -85,12 +85,11 @@ public sealed class GameRoot : MonoBehaviour {
 			if(data != null && data.Length >0){
 				string text = data.Trim();
 				// The pattern has no single-line option, so a comment spanning several lines stays
-				// in the text.
-				text = Regex.Replace(text, @"/\*(.*)\*/", "");
+				// in the text. It is lazy, so a setting between two comments on a line stays.
+				text = Regex.Replace(text, @"/\*(.*?)\*/", "");
 				Debug.Log(text);
-				// Splitting on Environment.NewLine only works when the file's line endings match
-				// the running platform.
-				string[] lines=text.Split(new string[]{Environment.NewLine},StringSplitOptions.RemoveEmptyEntries);
+				// Split on both line endings, whichever platform wrote the file.
+				string[] lines=text.Split(new string[]{"\r\n", "\n"},StringSplitOptions.RemoveEmptyEntries);
 				G_Hash_Data=new Hashtable();
 				foreach (string line in lines) {
 					if(! string.IsNullOrEmpty(line)){
@@ -120,6 +119,7 @@ public sealed class GameRoot : MonoBehaviour {
 		case RuntimePlatform.Android:
 			break;
 		case RuntimePlatform.WindowsEditor:
+		case RuntimePlatform.WindowsPlayer:
 			path = "file://" + path;
 			break;
 		case RuntimePlatform.IPhonePlayer:
@@ -127,6 +127,7 @@ public sealed class GameRoot : MonoBehaviour {
 			path = Uri.EscapeUriString(path);
 			break;
 		case RuntimePlatform.OSXEditor:
+		case RuntimePlatform.OSXPlayer:
 			path = "file://" + path;
 			path = Uri.EscapeUriString(path);
 			break;

@@ -244,6 +244,7 @@ public class HttpDownloadForUnityEx : IDisposable
             m_request.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
             m_request.Timeout = m_timeout;
 
+            CreateSaveDirectory();
             // Append keeps earlier bytes so the transfer can resume. Create truncates the file, so
             // the range below starts at 0.
             if(m_needOld)m_writeStream = new FileStream(m_savePath, FileMode.Append, FileAccess.Write);
@@ -258,17 +259,12 @@ public class HttpDownloadForUnityEx : IDisposable
             {
                 m_responseSize = response.ContentLength;
                 m_beginLoad = true;
+                StartOverIfRangeIgnored(response);
                 // A zero-length response writes nothing and leaves m_result false.
                 if (m_responseSize != 0)
                 {
                     using (Stream reponseStream = response.GetResponseStream())
                     {
-                        string directoryName = Path.GetDirectoryName(m_savePath);
-                        if (!Directory.Exists(directoryName))
-                        {
-                            Directory.CreateDirectory(directoryName);
-                        }
-                        
                         int readLength = 0;
                         int readAllLength = 0;
                         byte[] buffer = new byte[BuffSize];
@@ -289,8 +285,8 @@ public class HttpDownloadForUnityEx : IDisposable
                         m_writeStream = null;
                         // Only bytes from this response are counted, not m_oldSize. With 1,000 old
                         // bytes and ContentLength 4,000, success needs 4,000 read, and DoneSize
-                        // ends at 5,000.
-                        m_result = m_responseSize == readAllLength;
+                        // ends at 5,000. Without a length (-1), success is reaching the end.
+                        m_result = m_responseSize == readAllLength || m_responseSize < 0 && readLength == 0;
                         if (!m_result) LogForThread.Log("HttpDownloadForUnityEx Downloading fail responeSize = " + m_responseSize + "   doneSize = " + m_doneSize + "    Url = " + m_sUrl);
                         reponseStream.Dispose();
                         reponseStream.Close();
@@ -316,8 +312,9 @@ public class HttpDownloadForUnityEx : IDisposable
             GC.Collect();
             m_result = false;
         }
-        // m_end is set on every path, success or failure. m_request is cleared, so Dispose does
-        // not abort it again.
+        // m_end is set on every path, success or failure, and the file is closed. m_request is
+        // cleared, so Dispose does not abort it again.
+        CloseWriteStream();
         m_end = true;
         m_request.Abort();
         m_request = null;
@@ -342,6 +339,7 @@ public class HttpDownloadForUnityEx : IDisposable
             
             if (m_writeStream == null)
             {
+                CreateSaveDirectory();
                 if (File.Exists(m_savePath))
                 {
                     if (m_needOld)m_writeStream = new FileStream(m_savePath, FileMode.Append, FileAccess.Write);
@@ -389,6 +387,7 @@ public class HttpDownloadForUnityEx : IDisposable
             if (m_disposed || !m_flagState.State)
             {
                 state.CloseResponse();
+                CloseWriteStream();
                 m_end = true;
                 return;
             }
@@ -424,6 +423,7 @@ public class HttpDownloadForUnityEx : IDisposable
             {
                 state.CloseResponse();
             }
+            CloseWriteStream();
             GC.Collect();
             m_result = false;
             m_end = true;
@@ -431,6 +431,7 @@ public class HttpDownloadForUnityEx : IDisposable
         catch (Exception ex)
         {
             DebugLogException(ex);
+            CloseWriteStream();
             GC.Collect();
             m_result = false;
             m_end = true;
@@ -453,6 +454,7 @@ public class HttpDownloadForUnityEx : IDisposable
             m_httpState.Request.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
             if (m_writeStream == null)
             {
+                CreateSaveDirectory();
                 if (m_needOld)m_writeStream = new FileStream(m_savePath, FileMode.Append, FileAccess.Write);
                 else m_writeStream = new FileStream(m_savePath, FileMode.Create, FileAccess.Write);
             }
@@ -498,9 +500,10 @@ public class HttpDownloadForUnityEx : IDisposable
             }
             m_responseSize = m_httpState.Response.ContentLength;
             m_beginLoad = true;
+            StartOverIfRangeIgnored(m_httpState.Response);
             // An empty body counts as success with nothing written. ContentLength -1, meaning no
-            // length was given, takes the same branch.
-            if (m_responseSize > 0)
+            // length was given, is read to its end.
+            if (m_responseSize != 0)
             {
                 m_httpState.Buffer = new byte[BuffSize];
                 m_httpState.ReceiveStream = m_httpState.Response.GetResponseStream();
@@ -512,6 +515,7 @@ public class HttpDownloadForUnityEx : IDisposable
             {
                 m_httpState.Release();
                 m_httpState = null;
+                CloseWriteStream();
                 m_end = true;
                 m_result = true;
                 return;
@@ -537,6 +541,7 @@ public class HttpDownloadForUnityEx : IDisposable
                     m_httpState.CloseStream();
                 }
             }
+            CloseWriteStream();
             GC.Collect();
             m_result = false;
             m_end = true;
@@ -549,6 +554,7 @@ public class HttpDownloadForUnityEx : IDisposable
                 m_httpState.CloseStream();
             }
             DebugLogException(ex);
+            CloseWriteStream();
             GC.Collect();
             m_result = false;
             m_end = true;
@@ -596,8 +602,9 @@ public class HttpDownloadForUnityEx : IDisposable
                 m_writeStream.Dispose();
                 m_writeStream.Close();
                 m_writeStream = null;
-                // As on the sync path, only this response's bytes are compared with ContentLength.
-                m_result = m_responseSize == m_httpState.WriteSize;
+                // As on the sync path, only this response's bytes are compared with ContentLength,
+                // and a body without a length is complete at its end.
+                m_result = m_responseSize == m_httpState.WriteSize || m_responseSize < 0;
                 m_end = true;
             }
         }
@@ -621,6 +628,7 @@ public class HttpDownloadForUnityEx : IDisposable
                     m_httpState.CloseStream();
                 }
             }
+            CloseWriteStream();
             GC.Collect();
             m_result = false;
             m_end = true;
@@ -632,11 +640,49 @@ public class HttpDownloadForUnityEx : IDisposable
                 m_httpState.CloseResponse();
                 m_httpState.CloseStream();
             }
+            CloseWriteStream();
             DebugLogException(ex);
             GC.Collect();
             m_result = false;
             m_end = true;
         }
+    }
+
+    private void CreateSaveDirectory()
+    {
+        string directoryName = Path.GetDirectoryName(m_savePath);
+        if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
+        {
+            Directory.CreateDirectory(directoryName);
+        }
+    }
+
+    /// <summary>
+    /// A server that ignores the Range header answers 200 with the whole file, so the file starts
+    /// over instead of having it appended.
+    /// </summary>
+    private void StartOverIfRangeIgnored(HttpWebResponse response)
+    {
+        if (m_writeStream.Length == 0 || response.StatusCode != HttpStatusCode.OK) return;
+        m_writeStream.Dispose();
+        m_writeStream = new FileStream(m_savePath, FileMode.Create, FileAccess.Write);
+        m_doneSize = m_oldSize = 0;
+    }
+
+    /// <summary>
+    /// Flushes and closes the local file; called from the end and error paths, so it throws nothing.
+    /// </summary>
+    private void CloseWriteStream()
+    {
+        try
+        {
+            if (m_writeStream != null) m_writeStream.Dispose();
+        }
+        catch (Exception ex)
+        {
+            DebugLogException(ex);
+        }
+        m_writeStream = null;
     }
 
     public void Dispose()
@@ -652,6 +698,7 @@ public class HttpDownloadForUnityEx : IDisposable
     private void Dispose(bool disposing)
     {
         if (m_disposed) return;
+        m_disposed = true;
         try
         {
             if (disposing)

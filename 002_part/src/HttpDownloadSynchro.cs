@@ -146,9 +146,11 @@ public class HttpDownloadSynchro : IDisposable
                     byte[] readBuffer = new byte[BUFFER_SIZE];
 
                     realReadCount = reponseStream.Read(readBuffer, 0, BUFFER_SIZE);      //获取的实际字节数
-                    // Dispose from another thread ends the loop after the current chunk.
+                    // Dispose from another thread ends the loop after the current chunk. While
+                    // paused, each chunk waits for Continue before it is written.
                     while (realReadCount > 0 && !m_disposed)     //判断是否还有数据没读取
                     {
+                        m_waitOne.WaitOne();
                         long realWriteCount = fileInfo.AddDate(readBuffer, 0, realReadCount);    //每次写入文件真正的字节数
                         // A short write stops the transfer; CheckCompleted below decides the
                         // result.
@@ -238,6 +240,7 @@ public class HttpDownloadSynchro : IDisposable
                     realReadCount = reponseStream.Read(readBuffer, 0, count);      //获取的实际字节数
                     while (realReadCount > 0 && !m_disposed)     //判断是否还有数据没读取
                     {
+                        m_waitOne.WaitOne();
                         for (int index = 0; index < realReadCount; ++index)
                         {
                             bufferList.Add(readBuffer[index]);
@@ -310,6 +313,8 @@ public class HttpDownloadSynchro : IDisposable
 
             if (m_waitOne != null)
             {
+                // Releases a paused download before the event is closed.
+                m_waitOne.Set();
                 m_waitOne.Close();
                 m_waitOne = null;
             }

@@ -204,6 +204,7 @@ public class LoadingScript :MonoBehaviour
 				case RuntimePlatform.Android:
 					break;
 				case RuntimePlatform.WindowsEditor:
+				case RuntimePlatform.WindowsPlayer:
 					m_innerPath = "file://" + m_innerPath;
 					break;
 				case RuntimePlatform.IPhonePlayer:
@@ -211,6 +212,7 @@ public class LoadingScript :MonoBehaviour
 					m_innerPath = Uri.EscapeUriString(m_innerPath);
 					break;
 				case RuntimePlatform.OSXEditor:
+				case RuntimePlatform.OSXPlayer:
 					m_innerPath = "file://" + m_innerPath;
 					m_innerPath = Uri.EscapeUriString(m_innerPath);
 					break;
@@ -1111,10 +1113,8 @@ public class LoadingScript :MonoBehaviour
         {
 			if (!AssetPackManagerEx.IsLoadAsset(fileName, true))
 			{
-				if (Application.platform == RuntimePlatform.WindowsEditor)
-					fullPath = "file://" + Application.streamingAssetsPath + "/" + fileName;
-				else
-					fullPath = Application.streamingAssetsPath + "/" + fileName;
+				// The same file scheme as GameRoot's, on each platform whose WWW needs it.
+				fullPath = GameRoot.StreamAssetPath() + "/" + fileName;
 			}
 			else
 			{

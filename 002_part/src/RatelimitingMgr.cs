@@ -19,6 +19,9 @@ public static class RatelimitingMgr
     static Thread _g_limit_thread = null;
     static UInt64 _g_flow_count = 0;
     static UInt64 _g_flow_limit_count = 0;
+    // Guards the two counters, which download threads add to while the measuring threads read and
+    // reset them.
+    static readonly object _g_flow_lock = new object();
 
     static double _g_flow_all_count = 0;
     static double _g_time_continued = 0;
@@ -118,6 +121,8 @@ public static class RatelimitingMgr
         // Restores the 5000 ms start-up phase so the next Start measures speed again before fixing
         // a limit.
         _g_start_limit_speed_delay = c_inv_time * 5;
+        // A restarted manager counts its 10 s of idle from zero again.
+        _g_close_inv_time = 0;
 
         if (limit)
             _g_open_limit = false;
@@ -134,13 +139,16 @@ public static class RatelimitingMgr
             try
             {
                 _g_time_continued = (DateTime.Now - _g_last_time).TotalSeconds;
-                // Bytes per second divided by 1024, i.e. KB/s; e.g. 2,048,000 bytes over 1.0 s
-                // gives 2000.
-                G_DownLoad_Speed =((double)_g_flow_count / _g_time_continued) / 1024.0F;
-                _g_flow_all_count += _g_flow_count;
-                _g_time_all_continued += _g_time_continued;
+                lock (_g_flow_lock)
+                {
+                    // Bytes per second divided by 1024, i.e. KB/s; e.g. 2,048,000 bytes over 1.0 s
+                    // gives 2000.
+                    G_DownLoad_Speed =((double)_g_flow_count / _g_time_continued) / 1024.0F;
+                    _g_flow_all_count += _g_flow_count;
+                    _g_time_all_continued += _g_time_continued;
 
-                _g_flow_count = 0;
+                    _g_flow_count = 0;
+                }
                 _g_last_time = DateTime.Now;
 
                 _g_max_speed = _g_flow_all_count / _g_time_all_continued;
@@ -182,8 +190,11 @@ public static class RatelimitingMgr
                 {
                     if (G_LimitSpeed > 0)
                     {
-                        _g_limit_speed = ((double)_g_flow_limit_count / _g_time_limit_continued) / 1024.0F;
-                        _g_flow_limit_count = 0;
+                        lock (_g_flow_lock)
+                        {
+                            _g_limit_speed = ((double)_g_flow_limit_count / _g_time_limit_continued) / 1024.0F;
+                            _g_flow_limit_count = 0;
+                        }
 
                         // Adds 1 ms of delay per pass while over the limit, up to 1000; removes it
                         // only when more than 10 KB/s under, a dead band against swinging, and
@@ -223,8 +234,11 @@ public static class RatelimitingMgr
         
         if(_g_is_start)
         {
-            _g_flow_count += size;
-            _g_flow_limit_count += size;
+            lock (_g_flow_lock)
+            {
+                _g_flow_count += size;
+                _g_flow_limit_count += size;
+            }
         }
         // Delay in milliseconds; 1 unless limiting is both requested and open.
         return (G_NeedLimit_Speed && _g_open_limit) ? G_Limit_Inv_Time : 1;

@@ -198,10 +198,14 @@ using UnityEngine;
 						if(!string.IsNullOrEmpty(_panelLoader.error))
 						{
 							Debug.LogError("Error : " + _panelLoader.error + "    Path : " + _panelLoader.url);
+							_panelLoader.Dispose();
 							_panelLoader = null;
+							// Closed, so a later Open loads the panel again.
+							SetState(uiState.Close);
 							return;
 						}
 						_panelAB = _panelLoader.assetBundle;
+						_panelLoader.Dispose();
 						_panelLoader = null;
 
 						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb")) as GameObject;
@@ -245,7 +249,11 @@ using UnityEngine;
 						_panelLoaderRequest = null;
 
 						if (_panelAB == null)
+						{
+							// Closed, so a later Open loads the panel again.
+							SetState(uiState.Close);
 							return;
+						}
 
 						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb")) as GameObject;
 

@@ -366,7 +366,7 @@ public class DecodeTextVersionEx : DecodeEx
         try
         {
             string directory = Path.GetDirectoryName(path);
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }
@@ -545,11 +545,11 @@ public class TextVersionContainerEx
 
     /// <summary>
     /// m_maxPackName becomes the first entry of packNames that is present. Setting i to the length
-    /// ends the outer loop. When none is present, the previous value is kept, so it can be stale
-    /// after a removal.
+    /// ends the outer loop. When none is present, it is empty.
     /// </summary>
     public void FreshMax()
     {
+        m_maxPackName = string.Empty;
         for (int i = 0; i < packNames.Length; i++)
         {
             foreach (KeyValuePair<string, PackVersionEx> item in _versions)
