@@ -19,7 +19,7 @@ public class AnimationDelay : MonoBehaviour
 	/// <summary>
 	/// 是否延时时间完成
 	/// </summary>
-	private bool		_bDo;
+	private bool		_delayDone;
 
 	[SerializeField]
 	private bool		_stopUpdate;
@@ -94,7 +94,7 @@ public class AnimationDelay : MonoBehaviour
 			return;
 		}
 		// Measured with Time.time, so the delay follows timeScale.
-		if (!_bDo) {
+		if (!_delayDone) {
 			// 延时时间
 			if (Time.time - _StartTime >= DelayTime) {
 
@@ -110,7 +110,7 @@ public class AnimationDelay : MonoBehaviour
 					m_part[i].enableEmission = true;
 					m_part[i].Play ();
 				}
-				_bDo = true;
+				_delayDone = true;
 			}
 		} else {
 			// 如果所有动画都停止播放了
@@ -131,7 +131,7 @@ public class AnimationDelay : MonoBehaviour
 	public void ResetTime ()
 	{
 		_StartTime = Time.time;
-		_bDo = false;
+		_delayDone = false;
 		_stopUpdate = false;
 
 		SetChildActive (transform, false);

@@ -152,7 +152,7 @@ public class AssetInfoEx : IDisposable
     /// <param name="offset"></param>
     /// <param name="count"></param>
     /// <returns>失败返回-1，否则返回写入的大小</returns>
-    public long AddDate(byte[] data,int offset,int count)
+    public long AddData(byte[] data,int offset,int count)
     {
         if (ignore)
         {

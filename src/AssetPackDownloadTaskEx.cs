@@ -49,7 +49,7 @@ public class AssetPackDownloadTaskEx : IDisposable
     {
         // A forced update writes over files shared with other packs. Pack resources_1first is left
         // out of this.
-        get { return m_taskType == eAssetTaskType.FoeceUpdate && !PackName.Equals("resources_1first"); }
+        get { return m_taskType == eAssetTaskType.ForceUpdate && !PackName.Equals("resources_1first"); }
     }
 
     private AssetInfoStruct m_pack;

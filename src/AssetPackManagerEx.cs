@@ -69,30 +69,30 @@ public class AssetPackManagerEx
 
     private bool m_canLoadAsset;
 
-    public long ProgressFoeceUpdateTotalSize
+    public long ProgressForceUpdateTotalSize
     {
         get
         {
-            return _progress.totalSizeFoeceUpdate;
+            return _progress.totalSizeForceUpdate;
         }
     }
 
-    public long ProgressFoeceUpdateDoneSize
+    public long ProgressForceUpdateDoneSize
     {
         get
         {
-            return _progress.doneSizeFoeceUpdate;
+            return _progress.doneSizeForceUpdate;
         }
     }
 
     /// <summary>
     /// Remaining mandatory bytes: total minus done.
     /// </summary>
-    public long ProgressFoeceUpdateUnloadSize
+    public long ProgressForceUpdateUnloadSize
     {
         get
         {
-            return _progress.totalSizeFoeceUpdate - _progress.doneSizeFoeceUpdate;
+            return _progress.totalSizeForceUpdate - _progress.doneSizeForceUpdate;
         }
     }
 
@@ -233,7 +233,7 @@ public class AssetPackManagerEx
             _progress.totalSize += item.Value.TotalSize;
             if (item.Value.TaskType == eAssetTaskType.New) _progress.totalSizeNew += item.Value.TotalSize;
             else if (item.Value.TaskType == eAssetTaskType.Update) _progress.totalSizeMD5 += item.Value.TotalSize;
-            else _progress.totalSizeFoeceUpdate += item.Value.TotalSize;
+            else _progress.totalSizeForceUpdate += item.Value.TotalSize;
         }
     }
 
@@ -255,13 +255,13 @@ public class AssetPackManagerEx
         _decodeExistFile = new DecodeExistFile(_externalAssetPackPath + "/persistent_exist_file.ini");
     }
 
-    public static bool IsLoadAsset(string assetName, bool checkFileExit)
+    public static bool IsLoadAsset(string assetName, bool checkFileExist)
     {
         try
         {
             // Without the file check, the answer comes from the record, and it is false while the
             // record is unloaded.
-            if (!checkFileExit)
+            if (!checkFileExist)
             {
                 if (_decodeExistFile != null)
                 {
@@ -329,7 +329,7 @@ public class AssetPackManagerEx
 
                         // Packs matching ADD_PACK_NAME or SCRIPT_SOURCE are always mandatory,
                         // whatever type the version comparison gave.
-                        type = packName.Contains(ADD_PACK_NAME) || packName.Equals(SCRIPT_SOURCE) ? eAssetTaskType.FoeceUpdate : type;
+                        type = packName.Contains(ADD_PACK_NAME) || packName.Equals(SCRIPT_SOURCE) ? eAssetTaskType.ForceUpdate : type;
                         _curTask.TaskType = type;
                         _packTasks.Add(packName, _curTask);
                         _progress.totalSize += _curTask.TotalSize;
@@ -343,7 +343,7 @@ public class AssetPackManagerEx
                         }
                         else
                         {
-                            _progress.totalSizeFoeceUpdate += _curTask.TotalSize;
+                            _progress.totalSizeForceUpdate += _curTask.TotalSize;
                         }
                     }
                     else
@@ -494,7 +494,7 @@ public class AssetPackManagerEx
         }
     }
 
-    public void GetSectionDonwLoadCount(string wantPackName)
+    public void GetSectionDownLoadCount(string wantPackName)
     {
         if (!m_canLoadAsset) return;
         _progress.doneSectionSize = 0;
@@ -641,7 +641,7 @@ public class AssetPackManagerEx
     /// <summary>
     /// 强制更新资源，优先级最高
     /// </summary>
-    public void EnqueueFoeceUpdateAssetPackList()
+    public void EnqueueForceUpdateAssetPackList()
     {
         if (!m_canLoadAsset) return;
         _packTasksDownload.Clear();
@@ -655,7 +655,7 @@ public class AssetPackManagerEx
             if (!item.Value.IsCompleted)
             {
                 // FIRST_PACK is left out here so it can be added once, at the very end, below.
-                if (item.Value.TaskType == eAssetTaskType.FoeceUpdate && !item.Key.Equals(FIRST_PACK))
+                if (item.Value.TaskType == eAssetTaskType.ForceUpdate && !item.Key.Equals(FIRST_PACK))
                 {
                     d.Add(item.Key, item.Value);
                     _progress.doneSectionSize += item.Value.TotalSize - item.Value.DownloadSize;
@@ -676,7 +676,7 @@ public class AssetPackManagerEx
 
                         if (!int.TryParse(temp, out lay))
                         {
-                            LogForThread.Log("AssetPackManagerEx EnqueueFoeceUpdateAssetPackList Enqueue ADD_PACK_NAME List error , PackName = " + item.Key);
+                            LogForThread.Log("AssetPackManagerEx EnqueueForceUpdateAssetPackList Enqueue ADD_PACK_NAME List error , PackName = " + item.Key);
                             lay = -2;
                         }
 
@@ -748,7 +748,7 @@ public class AssetPackManagerEx
         {
             if (!item.Value.IsCompleted)
             {
-                if (item.Value.TaskType == eAssetTaskType.FoeceUpdate) return true;
+                if (item.Value.TaskType == eAssetTaskType.ForceUpdate) return true;
             }
         }
 
@@ -764,7 +764,7 @@ public class AssetPackManagerEx
         _progress.doneSize = 0L;
         _progress.doneSizeMD5 = 0L;
         _progress.doneSizeNew = 0L;
-        _progress.doneSizeFoeceUpdate = 0L;
+        _progress.doneSizeForceUpdate = 0L;
         foreach (KeyValuePair<string, AssetPackDownloadTaskEx> item in _packTasks)
         {
             _progress.doneSize += item.Value.DownloadSize;
@@ -778,7 +778,7 @@ public class AssetPackManagerEx
             }
             else
             {
-                _progress.doneSizeFoeceUpdate += item.Value.DownloadSize;
+                _progress.doneSizeForceUpdate += item.Value.DownloadSize;
             }
         }
     }
@@ -898,7 +898,7 @@ public class AssetPackManagerEx
         {
             // A missing local entry means the pack is new, but FIRST_PACK is treated as mandatory
             // even then.
-            type = packName.Equals(AssetPackManagerEx.FIRST_PACK) ? eAssetTaskType.FoeceUpdate : eAssetTaskType.New;
+            type = packName.Equals(AssetPackManagerEx.FIRST_PACK) ? eAssetTaskType.ForceUpdate : eAssetTaskType.New;
             return true;
         }
         else

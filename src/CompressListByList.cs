@@ -62,7 +62,7 @@ public class CompressListByList : CompressList
                         return false;
                     }
 
-                    long realWriteCount = fileInfo.AddDate(m_buffer, 0, readCount);
+                    long realWriteCount = fileInfo.AddData(m_buffer, 0, readCount);
                     // A short write aborts the whole decode. The entry is disposed in finally.
                     if (!(realWriteCount == readCount))
                     {

@@ -34,7 +34,7 @@ public delegate void DebugMessage(string logString, string stackTrace, LogType t
 public enum eAssetTaskType : int{
 	Update =0,
 	New = 1,
-	FoeceUpdate =2,
+	ForceUpdate =2,
 }
 
 public delegate void UpdateAssetsCallback(object parm);

@@ -174,20 +174,20 @@ public class HttpDownloadForUnityEx : IDisposable
     /// </summary>
     /// <param name="url"></param>
     /// <param name="savePath"></param>
-    /// <param name="outtime"></param>
+    /// <param name="timeout"></param>
     /// <param name="keepAlive"></param>
     /// <param name="needOld"></param>
     /// <param name="state"></param>
-    public HttpDownloadForUnityEx(string url, string savePath, int outtime, bool keepAlive, bool needOld, FlagState state)
+    public HttpDownloadForUnityEx(string url, string savePath, int timeout, bool keepAlive, bool needOld, FlagState state)
     {
-        // outtime is in milliseconds and is only applied on the synchronous path. Passing a shared
+        // timeout is in milliseconds and is only applied on the synchronous path. Passing a shared
         // FlagState lets the caller stop the transfer with SetFade or Close; with null, a private
         // one is used.
         m_log = true;
         m_disposed = false;
         m_sUrl = url;
         m_savePath = savePath;
-        m_timeout = outtime;
+        m_timeout = timeout;
         m_keepAlive = keepAlive;
         m_result = false;
         m_starting = false;
@@ -263,7 +263,7 @@ public class HttpDownloadForUnityEx : IDisposable
                 // A zero-length response writes nothing and leaves m_result false.
                 if (m_responseSize != 0)
                 {
-                    using (Stream reponseStream = response.GetResponseStream())
+                    using (Stream responseStream = response.GetResponseStream())
                     {
                         int readLength = 0;
                         int readAllLength = 0;
@@ -273,7 +273,7 @@ public class HttpDownloadForUnityEx : IDisposable
                             // Stops at end of stream or as soon as the flag state turns inactive.
                             // An early stop leaves a short file and m_result false; a later
                             // needOld download appends to that file.
-                            readLength = reponseStream.Read(buffer, 0, BuffSize);
+                            readLength = responseStream.Read(buffer, 0, BuffSize);
                             m_writeStream.Write(buffer, 0, readLength);
                             m_doneSize += readLength;
                             readAllLength += readLength;
@@ -288,8 +288,8 @@ public class HttpDownloadForUnityEx : IDisposable
                         // ends at 5,000. Without a length (-1), success is reaching the end.
                         m_result = m_responseSize == readAllLength || m_responseSize < 0 && readLength == 0;
                         if (!m_result) LogForThread.Log("HttpDownloadForUnityEx Downloading fail responeSize = " + m_responseSize + "   doneSize = " + m_doneSize + "    Url = " + m_sUrl);
-                        reponseStream.Dispose();
-                        reponseStream.Close();
+                        responseStream.Dispose();
+                        responseStream.Close();
                     }
                 }
                 response.Close();

@@ -28,7 +28,7 @@ public class HttpDownloadSynchro : IDisposable
     /// Stays -1, which HttpWebRequest takes as an infinite timeout, so requests wait with no time
     /// limit.
     /// </summary>
-    private int m_outTime;
+    private int m_timeout;
     /// <summary>
     /// Http请求
     /// </summary>
@@ -48,7 +48,7 @@ public class HttpDownloadSynchro : IDisposable
     /// </summary>
     public HttpDownloadSynchro()
     {
-        m_outTime = -1;
+        m_timeout = -1;
         m_httpRequest = null;
         m_downSize = 0;
         // Created signaled, meaning not paused.
@@ -105,7 +105,7 @@ public class HttpDownloadSynchro : IDisposable
             m_httpRequest.Proxy = null; // 登陆代理
             m_httpRequest.KeepAlive = false; // 在发出请求后是否关闭与 Internet 资源的连接（否）
             m_httpRequest.Method = "GET"; // 获取或设置该请求的方法
-            m_httpRequest.Timeout = m_outTime;  //获取或设置请求将超时前的时间量（以毫秒为单位）
+            m_httpRequest.Timeout = m_timeout;  //获取或设置请求将超时前的时间量（以毫秒为单位）
 
             m_httpRequest.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
 
@@ -140,18 +140,18 @@ public class HttpDownloadSynchro : IDisposable
                     return false;
                 }
 
-                using (Stream reponseStream = response.GetResponseStream())
+                using (Stream responseStream = response.GetResponseStream())
                 {
                     int realReadCount;
                     byte[] readBuffer = new byte[BUFFER_SIZE];
 
-                    realReadCount = reponseStream.Read(readBuffer, 0, BUFFER_SIZE);      //获取的实际字节数
+                    realReadCount = responseStream.Read(readBuffer, 0, BUFFER_SIZE);      //获取的实际字节数
                     // Dispose from another thread ends the loop after the current chunk. While
                     // paused, each chunk waits for Continue before it is written.
                     while (realReadCount > 0 && !m_disposed)     //判断是否还有数据没读取
                     {
                         m_waitOne.WaitOne();
-                        long realWriteCount = fileInfo.AddDate(readBuffer, 0, realReadCount);    //每次写入文件真正的字节数
+                        long realWriteCount = fileInfo.AddData(readBuffer, 0, realReadCount);    //每次写入文件真正的字节数
                         // A short write stops the transfer; CheckCompleted below decides the
                         // result.
                         if (realWriteCount != realReadCount)
@@ -165,7 +165,7 @@ public class HttpDownloadSynchro : IDisposable
                         int sleepTime = RatelimitingMgr.AppendFlowSize((ulong)realReadCount);
                         if (sleepTime > 0) Thread.Sleep(sleepTime);
 
-                        realReadCount = reponseStream.Read(readBuffer, 0, BUFFER_SIZE);
+                        realReadCount = responseStream.Read(readBuffer, 0, BUFFER_SIZE);
                     }
 
                     // If the file is not finished, the bytes written so far are flushed to disk
@@ -175,8 +175,8 @@ public class HttpDownloadSynchro : IDisposable
                         fileInfo.Flush();
                     }
 
-                    reponseStream.Dispose();
-                    reponseStream.Close();
+                    responseStream.Dispose();
+                    responseStream.Close();
                 }
                 response.Close();
             }
@@ -219,7 +219,7 @@ public class HttpDownloadSynchro : IDisposable
             httpRequest.Proxy = null; // 登陆代理
             httpRequest.KeepAlive = false; // 在发出请求后是否关闭与 Internet 资源的连接（否）
             httpRequest.Method = "GET"; // 获取或设置该请求的方法
-            httpRequest.Timeout = m_outTime;  //获取或设置请求将超时前的时间量（以毫秒为单位）
+            httpRequest.Timeout = m_timeout;  //获取或设置请求将超时前的时间量（以毫秒为单位）
             httpRequest.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
             httpRequest.AddRange(0, count - 1);
 
@@ -232,12 +232,12 @@ public class HttpDownloadSynchro : IDisposable
                     return false;
                 }
 
-                using (Stream reponseStream = response.GetResponseStream())
+                using (Stream responseStream = response.GetResponseStream())
                 {
                     int realReadCount;
                     byte[] readBuffer = new byte[count];
 
-                    realReadCount = reponseStream.Read(readBuffer, 0, count);      //获取的实际字节数
+                    realReadCount = responseStream.Read(readBuffer, 0, count);      //获取的实际字节数
                     while (realReadCount > 0 && !m_disposed)     //判断是否还有数据没读取
                     {
                         m_waitOne.WaitOne();
@@ -245,11 +245,11 @@ public class HttpDownloadSynchro : IDisposable
                         {
                             bufferList.Add(readBuffer[index]);
                         }
-                        realReadCount = reponseStream.Read(readBuffer, 0, count);
+                        realReadCount = responseStream.Read(readBuffer, 0, count);
                     }
 
-                    reponseStream.Dispose();
-                    reponseStream.Close();
+                    responseStream.Dispose();
+                    responseStream.Close();
                 }
                 response.Close();
             }
@@ -318,7 +318,7 @@ public class HttpDownloadSynchro : IDisposable
                 m_waitOne.Close();
                 m_waitOne = null;
             }
-            m_outTime = -1;
+            m_timeout = -1;
             m_downSize = 0;
             m_disposed = true;
         }

@@ -55,7 +55,7 @@ public class UpdateProgress
     ///<summary>
     ///强更文件总大小
     ///</summary>
-    public long totalSizeFoeceUpdate = 0;
+    public long totalSizeForceUpdate = 0;
     ///<summary>
     ///文件下载完成的大小
     ///</summary>
@@ -71,7 +71,7 @@ public class UpdateProgress
     ///<summary>
     ///强更文件下载完成的大小
     ///</summary>
-    public long doneSizeFoeceUpdate = 0;
+    public long doneSizeForceUpdate = 0;
     ///<summary>
     ///下载阶段完成的大小,下载阶段不包括下载解压阶段
     ///</summary>

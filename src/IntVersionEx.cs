@@ -62,18 +62,18 @@ public class IntVersionEx
     void Format()
     {
         // Carries overflow upward: 1.2.150 becomes 1.3.50, and 1.99.100 becomes 2.0.0.
-        int offsteTh = Third % 100;
-        int offsteSec = Third / 100;
-        Third = offsteTh;
-        Second += offsteSec;
+        int restThird = Third % 100;
+        int carryToSecond = Third / 100;
+        Third = restThird;
+        Second += carryToSecond;
 
-        int offsteS = Second % 100;
-        int offsteF = Second / 100;
-        Second = offsteS;
-        First += offsteF;
+        int restSecond = Second % 100;
+        int carryToFirst = Second / 100;
+        Second = restSecond;
+        First += carryToFirst;
     }
 
-    public int Campare(IntVersionEx v)
+    public int Compare(IntVersionEx v)
     {
         // Returns the first nonzero difference, so the sign gives the order and the size is that
         // part's difference.
@@ -89,7 +89,7 @@ public class IntVersionEx
         return i;
     }
 
-    public int Campare(IntVersionEx v, int index)
+    public int Compare(IntVersionEx v, int index)
     {
         // An index of 1 or less compares only First, 2 compares First and Second, anything higher
         // compares all three.

@@ -80,8 +80,8 @@ public class LoadingScript :MonoBehaviour
 		InitStartLoading,
 		Update,
 		Completed,
-		ReloadAssetFormAssetManager,
-		ReceiveMassage,
+		ReloadAssetFromAssetManager,
+		ReceiveMessage,
 		Dissimilarity,
 		StartLoadVersion,
 		CheckNetwork,
@@ -123,9 +123,9 @@ public class LoadingScript :MonoBehaviour
 		get { return m_uiManager; }
 	}
 
-	public UIPopDialog UiMessageBob
+	public UIPopDialog UiMessageBox
 	{
-		get { return m_uiMessageBob; }
+		get { return m_uiMessageBox; }
 	}
 
 	public bool CanLoadAsset
@@ -152,7 +152,7 @@ public class LoadingScript :MonoBehaviour
 
 	private UILoading m_uiManager;
 
-	private UIPopDialog m_uiMessageBob;
+	private UIPopDialog m_uiMessageBox;
 
 	private bool m_canLoadAsset;
 	private bool m_apkTooOld;
@@ -168,7 +168,7 @@ public class LoadingScript :MonoBehaviour
 	private string m_externalVersionDecodePath;
 	private string m_remoteVersionPath;
 	private float m_fTotalSize;
-	private string m_uint;
+	private string m_unit;
 	private eLoadingUpdateState m_state;
 	private int m_loadVersionStep;
 	private float m_hintTime;
@@ -292,7 +292,7 @@ public class LoadingScript :MonoBehaviour
 		m_scripts = new Dictionary<string,Assembly>(m_scriptCount);
 		m_scriptsLoadList = new List<ScriptInfo>(m_scriptCount);
 		m_uiManager = UILoading.Instance;
-		m_uiMessageBob = UIPopDialog.Instance;
+		m_uiMessageBox = UIPopDialog.Instance;
 
 		m_uiManager.Open();
 		
@@ -325,12 +325,12 @@ public class LoadingScript :MonoBehaviour
 		if (m_uiManager != null)
 			m_uiManager.Update();
 
-		if (m_uiMessageBob != null)
-			m_uiMessageBob.Update();
+		if (m_uiMessageBox != null)
+			m_uiMessageBox.Update();
 
 		if (m_state == eLoadingUpdateState.None)
 		{	
-			if (m_loadVersionStep == 1 && !m_uiMessageBob.IsOpen )
+			if (m_loadVersionStep == 1 && !m_uiMessageBox.IsOpen )
 			{
 
 				m_hintTime += Time.deltaTime;
@@ -376,21 +376,21 @@ public class LoadingScript :MonoBehaviour
 					SetState(eLoadingUpdateState.None);
 				}
 				break;
-			case eLoadingUpdateState.ReloadAssetFormAssetManager:
+			case eLoadingUpdateState.ReloadAssetFromAssetManager:
 			{
-				DebugMessageTest("ReloadAssetFormAssetManager");
-				LoadFoeceUpdateAsset();
+				DebugMessageTest("ReloadAssetFromAssetManager");
+				LoadForceUpdateAsset();
 				SetState(eLoadingUpdateState.ShowProgress);
 			}
 				break;
 
-			case eLoadingUpdateState.ReceiveMassage:
+			case eLoadingUpdateState.ReceiveMessage:
 				{
-					DebugMessageTest("ReceiveMassage m_downLoadCompletedCallbackQueue.Count = " + m_downLoadCompletedCallbackQueue.Count);
+					DebugMessageTest("ReceiveMessage m_downLoadCompletedCallbackQueue.Count = " + m_downLoadCompletedCallbackQueue.Count);
 					if(m_downLoadCompletedCallbackQueue.Count > 0)
 					{
 						DownloadCallbackContainer cb = m_downLoadCompletedCallbackQueue.Dequeue();
-						DebugMessageTest("ReceiveMassage Execute Method name = " + (cb.Callback ==null?"NULL":cb.Callback.Method.Name));
+						DebugMessageTest("ReceiveMessage Execute Method name = " + (cb.Callback ==null?"NULL":cb.Callback.Method.Name));
 						if(cb != null && cb.Callback != null)
 						{
 							cb.Callback(cb.Parm);
@@ -439,7 +439,7 @@ public class LoadingScript :MonoBehaviour
 				break;
 			case eLoadingUpdateState.ShowProgress:
 				m_assetManager.WindUpAnAccount();
-				ShowForceUpdateUIPregress(m_assetManager.CompressProgress, m_assetManager.ProgressFoeceUpdateDoneSize, m_assetManager.ProgressFoeceUpdateTotalSize);
+				ShowForceUpdateUIProgress(m_assetManager.CompressProgress, m_assetManager.ProgressForceUpdateDoneSize, m_assetManager.ProgressForceUpdateTotalSize);
 				break;
 			case eLoadingUpdateState.EnterGame:
 				{
@@ -514,8 +514,8 @@ public class LoadingScript :MonoBehaviour
 				result = loadversion.Result;
 			}
 			m_loadVersionStep = 2;
-			if(m_uiMessageBob.IsOpen)
-				m_uiMessageBob.Close();
+			if(m_uiMessageBox.IsOpen)
+				m_uiMessageBox.Close();
 			if (!result)
 			{
 				DebugMessageTest("Download remote Decode Fail");
@@ -799,9 +799,9 @@ public class LoadingScript :MonoBehaviour
 					int count = decode.FileList.Count;
 					if (count > 0)
 					{
-						string[] kyes = new string[count];
-						decode.FileList.Keys.CopyTo(kyes, 0);
-						fileList.AddRange(kyes);
+						string[] keys = new string[count];
+						decode.FileList.Keys.CopyTo(keys, 0);
+						fileList.AddRange(keys);
 					}
 					if(versionPair.Key.Equals(SCRIPT_SOURCE) || versionPair.Key.Contains(ADD_PACK_NAME) )
 					{
@@ -819,7 +819,7 @@ public class LoadingScript :MonoBehaviour
 			
 			int listCount = fileList.Count;
 			
-			List<CopyDate> loadingList = new List<CopyDate>();
+			List<CopyData> loadingList = new List<CopyData>();
 			List<string> loadRecord = new List<string>();
 			
 			int index = 0;
@@ -834,7 +834,7 @@ public class LoadingScript :MonoBehaviour
 						string sourcePath = (m_innerPath + file).Replace('\\', '/');
 						string destinationPath = (m_externalPath + file).Replace('\\', '/');
 					
-						loadingList.Add(new CopyDate(sourcePath, destinationPath));
+						loadingList.Add(new CopyData(sourcePath, destinationPath));
 					}
 					else
 						++index;
@@ -849,12 +849,12 @@ public class LoadingScript :MonoBehaviour
 						if(string.IsNullOrEmpty(loadingList[i].www.error))
 						{
 							++index;
-							CopyDate doneDate = loadingList[i];
-							loadingList.Remove(doneDate);
-							WWWToLocal(doneDate.www, doneDate.destinationPath);
-							doneDate = null;
+							CopyData doneData = loadingList[i];
+							loadingList.Remove(doneData);
+							WWWToLocal(doneData.www, doneData.destinationPath);
+							doneData = null;
 
-							ShowCopyFileUIPregress(index, listCount);
+							ShowCopyFileUIProgress(index, listCount);
 							--i;
 							-- loadingCount;
 						}
@@ -894,7 +894,7 @@ public class LoadingScript :MonoBehaviour
 		yield return null;
 	}
 
-	private void EnterGame(object pram)
+	private void EnterGame(object parm)
 	{
 		ActionRecordMgr.Record(3);
         if (m_versionLocal == null || m_remoteVersionPath == null)
@@ -942,7 +942,7 @@ public class LoadingScript :MonoBehaviour
 			if (m_assetManager.HasForceUpdate())
 			{
 				DebugMessageTest("m_assetManager.HasForceUpdate");
-				SetState(eLoadingUpdateState.ReloadAssetFormAssetManager);
+				SetState(eLoadingUpdateState.ReloadAssetFromAssetManager);
 			}
 			else
 			{
@@ -953,11 +953,11 @@ public class LoadingScript :MonoBehaviour
 	}
 	//--------------------- Down and write asset dictionary ---------------------
 
-	private void CopyPackVersionTo(TextVersionContainerEx form, TextVersionContainerEx to)
+	private void CopyPackVersionTo(TextVersionContainerEx from, TextVersionContainerEx to)
 	{
-		to.SetGameVersion(form.GetGameVersion());
+		to.SetGameVersion(from.GetGameVersion());
 		to.SetCopyDone(true);
-		Dictionary<string, PackVersionEx> fromVersions = form.Versions;
+		Dictionary<string, PackVersionEx> fromVersions = from.Versions;
 		if (fromVersions.Count>0)
 		{
 			List<string> removeKeys = new List<string>();
@@ -1064,7 +1064,7 @@ public class LoadingScript :MonoBehaviour
 		if (m_uiManager != null)
         {
 			m_uiManager.Close();
-			m_uiMessageBob.Close();
+			m_uiMessageBox.Close();
 		}
     }
     
@@ -1275,32 +1275,32 @@ public class LoadingScript :MonoBehaviour
     {
     }
  
-	private void LoadFoeceUpdateAsset()
+	private void LoadForceUpdateAsset()
 	{
 		if (m_assetManager != null)
 		{
 			m_assetManager.WindUpAnAccount();
-			m_uint = "B";
-			m_fTotalSize = m_assetManager.ProgressFoeceUpdateTotalSize;
+			m_unit = "B";
+			m_fTotalSize = m_assetManager.ProgressForceUpdateTotalSize;
 
 			if (m_fTotalSize > 1024)
 			{
-				m_uint = "KB";
+				m_unit = "KB";
 				m_fTotalSize /= 1024;
 			}
 
 			if (m_fTotalSize > 1024)
 			{
-				m_uint = "MB";
+				m_unit = "MB";
 				m_fTotalSize /= 1024;
 			}
 			
-			m_assetManager.EnqueueFoeceUpdateAssetPackList();
+			m_assetManager.EnqueueForceUpdateAssetPackList();
 			m_assetManager.LoadAssets(LoadForceUpdateCompleted);
 		}
 		else
 		{
-			LogForThread.Log("LoadingScript LoadFoeceUpdateAsset is null");
+			LogForThread.Log("LoadingScript LoadForceUpdateAsset is null");
 			SetState(eLoadingUpdateState.None);
 		}
 	}
@@ -1315,15 +1315,15 @@ public class LoadingScript :MonoBehaviour
 		}
 		else
 		{
-			CheckNetworkCallback = ContinueLoadFormAssetManager;
+			CheckNetworkCallback = ContinueLoadFromAssetManager;
 			AddUpdateAssetsCallback(new DownloadCallbackContainer(SetState, eLoadingUpdateState.CheckNetwork));
 		}
 	}
 
 	//--------------------- Down and write version file ---------------------
-	private void ContinueLoadFormAssetManager(object parm)
+	private void ContinueLoadFromAssetManager(object parm)
 	{
-		SetState(eLoadingUpdateState.ReloadAssetFormAssetManager);
+		SetState(eLoadingUpdateState.ReloadAssetFromAssetManager);
 	}
 	
 	private void ContinueLoadDecode(object parm)
@@ -1348,9 +1348,9 @@ public class LoadingScript :MonoBehaviour
 					Directory.CreateDirectory(dir);
 				}
 				
-				byte[] btye = www.bytes;
+				byte[] bytes = www.bytes;
 				FileStream fileStream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-				fileStream.Write(btye, 0, btye.Length);
+				fileStream.Write(bytes, 0, bytes.Length);
 				fileStream.Flush();
 				fileStream.Dispose();
 				fileStream.Close();
@@ -1395,7 +1395,7 @@ public class LoadingScript :MonoBehaviour
 	{
 		if (!Config.Instance.UseUpdateAsset || callback == null)
 			return;
-		SetState(eLoadingUpdateState.ReceiveMassage);
+		SetState(eLoadingUpdateState.ReceiveMessage);
         m_downLoadCompletedCallbackQueue.Enqueue(callback);
 	}
 	
@@ -1406,25 +1406,25 @@ public class LoadingScript :MonoBehaviour
 	
 	private void ShowMessageBox(UpdateAssetsCallback cancel, object cancelParm, UpdateAssetsCallback ok, object okParm)
 	{
-		if (m_uiMessageBob.IsOpen)
-			m_uiMessageBob.Close();
-		m_uiMessageBob.Open(cancel, cancelParm, GetText(5), ok, okParm, GetText(7), GetText(4));
+		if (m_uiMessageBox.IsOpen)
+			m_uiMessageBox.Close();
+		m_uiMessageBox.Open(cancel, cancelParm, GetText(5), ok, okParm, GetText(7), GetText(4));
 		DebugMessageTest("Show MessageBox Cancel = " + (cancel == null? "NULL" :cancel.Method.Name) + "      Ok = " + (ok == null? "NULL":ok.Method.Name));
 	}
 	private void ShowMessageBoxHint()
 	{
-		m_uiMessageBob.Open(null, null, null, null, null, GetText(8), GetText(4));
+		m_uiMessageBox.Open(null, null, null, null, null, GetText(8), GetText(4));
 		DebugMessageTest("Show ShowMessageBoxHint");
 	}
 	private void ShowMessageVersionTooOld(string version)
 	{
-		m_uiMessageBob.Open(SetState, eLoadingUpdateState.EnterGame, GetText(6), onOpenUrl, null, GetText(9), GetText(11));
+		m_uiMessageBox.Open(SetState, eLoadingUpdateState.EnterGame, GetText(6), onOpenUrl, null, GetText(9), GetText(11));
 	   DebugMessageTest("Show ShowMessageLoadApk");
 	}
 	 
 	private void ShowMessageBoxWaitCDNSynchronize()
 	{
-		m_uiMessageBob.Open(null, null, null, QuitApplication, null, GetText(10), GetText(12));
+		m_uiMessageBox.Open(null, null, null, QuitApplication, null, GetText(10), GetText(12));
 		DebugMessageTest("Show ShowMessageBoxWaitCDNSynchronize");
 	}
 
@@ -1435,11 +1435,11 @@ public class LoadingScript :MonoBehaviour
 			string size = GetText(19) + arg + GetText(20);
 			if (force)
 			{
-				m_uiMessageBob.Open(lCallback, null, GetText(5), rCallback, right, GetText(9), size);
+				m_uiMessageBox.Open(lCallback, null, GetText(5), rCallback, right, GetText(9), size);
 			}
 			else
 			{
-				m_uiMessageBob.Open(lCallback, null, GetText(21), rCallback, right, GetText(9), size);
+				m_uiMessageBox.Open(lCallback, null, GetText(21), rCallback, right, GetText(9), size);
 			}
 		}
 		else
@@ -1447,11 +1447,11 @@ public class LoadingScript :MonoBehaviour
 			string size = GetText(22);
 			if (force)
 			{
-				m_uiMessageBob.Open(lCallback, null, GetText(5), rCallback, right, GetText(23), size);
+				m_uiMessageBox.Open(lCallback, null, GetText(5), rCallback, right, GetText(23), size);
 			}
 			else
 			{
-				m_uiMessageBob.Open(lCallback, null, GetText(21), rCallback, right, GetText(23), size);
+				m_uiMessageBox.Open(lCallback, null, GetText(21), rCallback, right, GetText(23), size);
 			}
 		}
 	}
@@ -1461,18 +1461,18 @@ public class LoadingScript :MonoBehaviour
 		if (maxSize != 0)
 		{
 			string size = GetText(19) + arg + GetText(20);
-			 m_uiMessageBob.Open(lCallback, null,  GetText(5), rCallback, null, GetText(9), size);
+			 m_uiMessageBox.Open(lCallback, null,  GetText(5), rCallback, null, GetText(9), size);
 		}
 		else
 		{
 			string size = GetText(22);
-			m_uiMessageBob.Open(lCallback, null, GetText(5), rCallback, null, GetText(23), size);
+			m_uiMessageBox.Open(lCallback, null, GetText(5), rCallback, null, GetText(23), size);
 		}
 	}
 	
 	public void ShowNetUnconnectBox(UpdateAssetsCallback lCallback, UpdateAssetsCallback rCallback)
 	{
-		m_uiMessageBob.Open(lCallback, null, GetText(5), rCallback, null, GetText(7), GetText(4));
+		m_uiMessageBox.Open(lCallback, null, GetText(5), rCallback, null, GetText(7), GetText(4));
 	}
 
 	//--------------------- UI ---------------------
@@ -1510,7 +1510,7 @@ public class LoadingScript :MonoBehaviour
 			m_uiManager.UpdateProgress(progress);
 	}
 	
-	private void ShowForceUpdateUIPregress(float compressPercent, long doneSize, long totalSize)
+	private void ShowForceUpdateUIProgress(float compressPercent, long doneSize, long totalSize)
 	{
 			string unit = "B";
 			float tempSize = (float)doneSize;
@@ -1530,15 +1530,15 @@ public class LoadingScript :MonoBehaviour
 			ShowUIProgress((float)doneSize /(float) totalSize);
 			if (compressPercent > 0)
 			{
-				ShowUIText(GetText(13) + tempSize.ToString("f2") + unit + " / " + m_fTotalSize.ToString("f2") + m_uint + ")," + GetText(14) + ":" + compressPercent.ToString("f2") + " %");
+				ShowUIText(GetText(13) + tempSize.ToString("f2") + unit + " / " + m_fTotalSize.ToString("f2") + m_unit + ")," + GetText(14) + ":" + compressPercent.ToString("f2") + " %");
 			}
 			else
 			{
-				ShowUIText(GetText(13) + tempSize.ToString("f2") + unit + " / " + m_fTotalSize.ToString("f2") + m_uint + ") ");
+				ShowUIText(GetText(13) + tempSize.ToString("f2") + unit + " / " + m_fTotalSize.ToString("f2") + m_unit + ") ");
 			}
 	}
 	
-	private void ShowCopyFileUIPregress(int index, int totalSize)
+	private void ShowCopyFileUIProgress(int index, int totalSize)
 	{
 		ShowUIProgress((float)index / (float)totalSize);	
 		ShowUIText(GetText(15) + index.ToString() + " / " + totalSize.ToString() + GetText(16));
@@ -1571,13 +1571,13 @@ public class LoadingScript :MonoBehaviour
 	{
 		 Application.OpenURL(m_updateUrl);
 	}
-	private  class CopyDate
+	private  class CopyData
     {
         public WWW www;
         public string destinationPath;
         public string strUrl;
         private int failCount;
-        public CopyDate(string url, string des)
+        public CopyData(string url, string des)
         {
             strUrl = url;
             www = new WWW(url);

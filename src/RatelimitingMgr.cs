@@ -34,7 +34,7 @@ public static class RatelimitingMgr
     static DateTime _g_last_limit_time;
     #endregion
 
-    #region LimingSpeed
+    #region LimitingSpeed
     static double _g_limit_speed;
     static int _g_limit_inv_time = 0;
     static int _g_start_limit_speed_delay = 5000;
@@ -44,7 +44,7 @@ public static class RatelimitingMgr
     /// 设置开始的时候缓冲
     /// </summary>
     /// <param name="speed"></param>
-    static public void SetlimitSpeed(int speed)
+    static public void SetLimitSpeed(int speed)
     {
         // A negative delay skips the start-up phase that derives G_LimitSpeed from measured speed,
         // so the given speed is used directly.

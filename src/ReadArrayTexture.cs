@@ -40,13 +40,13 @@ public class ReadArrayTexture : MonoBehaviour
     public int m_spaceFrame = 1;
 
     public Texture2D m_targetTex;
-    int[] m_pixesIndex;
+    int[] m_pixelsIndex;
     Texture2D[] m_tempTexture;
     Material m_material;
     int m_index;
     int m_count;
 
-    Vector2[] m_pixeBlocks;
+    Vector2[] m_pixelBlocks;
     Vector2 m_scale;
     bool m_stop;
 
@@ -73,14 +73,14 @@ public class ReadArrayTexture : MonoBehaviour
         m_material = GetComponent<Renderer>().material;
 
         
-        m_pixesIndex = new int[m_count];
+        m_pixelsIndex = new int[m_count];
         if (m_mode == Mode.pixel)
         {
             m_tempTexture = new Texture2D[m_count];
         }
         else
         {
-            m_pixeBlocks = new Vector2[m_count];
+            m_pixelBlocks = new Vector2[m_count];
 
             // Each cell covers 1/column by 1/row of UV space, e.g. a 4x2 sheet gives a scale of
             // (0.25, 0.5).
@@ -167,7 +167,7 @@ public class ReadArrayTexture : MonoBehaviour
                 else
                 {
                     // UV offsets also count from the bottom, matching the pixel read above.
-                    m_pixeBlocks[i * m_column + j] = new Vector2(m_scale.x * j, m_scale.y * (m_row - i - 1));
+                    m_pixelBlocks[i * m_column + j] = new Vector2(m_scale.x * j, m_scale.y * (m_row - i - 1));
                 }
 
                 
@@ -179,7 +179,7 @@ public class ReadArrayTexture : MonoBehaviour
                     case ReadOrder.L2R:
                         
 
-                        m_pixesIndex[i * m_column + j] = i * m_column + j;
+                        m_pixelsIndex[i * m_column + j] = i * m_column + j;
                        
 
                         break;
@@ -187,7 +187,7 @@ public class ReadArrayTexture : MonoBehaviour
                        
 
                         // Reverses the linear order: cell k maps to count - 1 - k.
-                        m_pixesIndex[i * m_column + j] = (m_row - i - 1) * m_column + (m_column - j - 1);
+                        m_pixelsIndex[i * m_column + j] = (m_row - i - 1) * m_column + (m_column - j - 1);
 
 
                        
@@ -200,11 +200,11 @@ public class ReadArrayTexture : MonoBehaviour
 
                         // Walks down each column before moving right, e.g. on a 2x3 sheet slot 1
                         // maps to cell 3, the first cell of the second row.
-                        m_pixesIndex[i * m_column + j] = (j + i * m_column) % m_row * m_column + (j + i * m_column) / m_row;
+                        m_pixelsIndex[i * m_column + j] = (j + i * m_column) % m_row * m_column + (j + i * m_column) / m_row;
                        
                         break;
                     case ReadOrder.D2U:
-                        m_pixesIndex[i * m_column + j] = (m_column * (m_row - i) - j - 1) % m_row * m_column + (m_column * (m_row - i) - j - 1) / m_row;
+                        m_pixelsIndex[i * m_column + j] = (m_column * (m_row - i) - j - 1) % m_row * m_column + (m_column * (m_row - i) - j - 1) / m_row;
                         break;
                 }
 
@@ -218,15 +218,15 @@ public class ReadArrayTexture : MonoBehaviour
     {
         if (m_mode == Mode.pixel)
         {
-            m_material.mainTexture = m_tempTexture[m_pixesIndex[m_index]];
+            m_material.mainTexture = m_tempTexture[m_pixelsIndex[m_index]];
         }
         else
         {
-            if(m_fristTime)
+            if(m_firstTime)
             {
                 m_material.SetTextureScale("_MainTex", m_scale);
             }
-            m_material.SetTextureOffset("_MainTex", m_pixeBlocks[m_pixesIndex[m_index]]);
+            m_material.SetTextureOffset("_MainTex", m_pixelBlocks[m_pixelsIndex[m_index]]);
 
         }
 
@@ -391,5 +391,5 @@ public class ReadArrayTexture : MonoBehaviour
 
 
     private float m_alpha = 1;
-    private bool m_fristTime = true;
+    private bool m_firstTime = true;
 }

@@ -41,7 +41,7 @@ public class StringVersionEx
         if (v == null)
             return 1;
 
-        return intVersion.Campare(v.intVersion);
+        return intVersion.Compare(v.intVersion);
     }
 
     public int Compare(StringVersionEx v, int index)
@@ -49,7 +49,7 @@ public class StringVersionEx
         if (v == null)
             return 1;
 
-        return intVersion.Campare(v.intVersion, index);
+        return intVersion.Compare(v.intVersion, index);
     }
 
     public StringVersionEx Clone()

@@ -17,7 +17,7 @@ public class TextureUVAnimation : MonoBehaviour {
     private int mTilingsCount; //贴图总块数
     public float changeInterval = 1f;//切换间隔时间
     private int mTilingsClick; //贴图每块计数
-    private int mTilingWithPix; //贴图宽度
+    private int mTilingWidthPix; //贴图宽度
     private int mTilingHeightPix;//贴图高度
     private Texture2D mTargetTex;
 
@@ -46,9 +46,9 @@ public class TextureUVAnimation : MonoBehaviour {
         mMR.enabled = false;
         // Holds the last cell index, not the count, e.g. 4x2 gives 7.
         mTilingsCount = mTilingsX * mTilingsY - 1;
-        mTilingWithPix = mTex.width / mTilingsX;
+        mTilingWidthPix = mTex.width / mTilingsX;
         mTilingHeightPix = mTex.height / mTilingsY;
-        mTargetTex = new Texture2D(mTilingWithPix, mTilingHeightPix);//贴图块大小
+        mTargetTex = new Texture2D(mTilingWidthPix, mTilingHeightPix);//贴图块大小
 
         StartCoroutine(UpdateTex());
 
@@ -105,13 +105,13 @@ public class TextureUVAnimation : MonoBehaviour {
         // Rows are counted from the top but pixels from the bottom, so the row's band is taken
         // from the upper edge.
         float y = mTex.height - mTilingHeightPix - row * 1.0f / mTilingsY * mTex.height;
-        Color[] frontTexCor = mTex.GetPixels((int)x, (int)y, mTilingWithPix, mTilingHeightPix);
+        Color[] frontTexCor = mTex.GetPixels((int)x, (int)y, mTilingWidthPix, mTilingHeightPix);
         if (mBack != null)
         {
             // The alpha copy reads the same rectangle from both sheets, which needs equal sizes.
             if (mBack.width == mTex.width && mBack.height == mTex.height)
             {
-                Color[] backTexCor = mBack.GetPixels((int)x, (int)y, mTilingWithPix, mTilingHeightPix);
+                Color[] backTexCor = mBack.GetPixels((int)x, (int)y, mTilingWidthPix, mTilingHeightPix);
                 for (int count = 0; count < frontTexCor.Length; count++)
                 {
                     // Only alpha is taken from mBack; colour stays from mTex.
@@ -123,7 +123,7 @@ public class TextureUVAnimation : MonoBehaviour {
                 Debug.LogError("BackTexture's size is not equal FrontTexture!");
             }
         }
-        mTargetTex.SetPixels(0, 0, mTilingWithPix, mTilingHeightPix, frontTexCor);//可以避免频繁读取内存
+        mTargetTex.SetPixels(0, 0, mTilingWidthPix, mTilingHeightPix, frontTexCor);//可以避免频繁读取内存
         mTargetTex.Apply();
         mMat.mainTexture = mTargetTex;
 

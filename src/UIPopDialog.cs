@@ -10,7 +10,7 @@ using UnityEngine;
 	
 		public UILabel leftLabel = null;
 		public UILabel rightLabel = null;
-		public UILabel tipsLable = null;
+		public UILabel tipsLabel = null;
 		public UIButton leftButton = null;
 		public UIButton rightButton = null;
 	
@@ -67,12 +67,12 @@ using UnityEngine;
 			// the dialog closes instead of showing part of the layout.
 			if (leftButton == null)
 			{
-				Transform btnLTrans = _panel.transform.Find("Center/Panel/Buttons/(Button)NoButton");
-				if (btnLTrans != null)
+				Transform leftButtonTrans = _panel.transform.Find("Center/Panel/Buttons/(Button)NoButton");
+				if (leftButtonTrans != null)
 				{
-					leftButton = btnLTrans.GetComponent<UIButton>();
+					leftButton = leftButtonTrans.GetComponent<UIButton>();
 					if (leftButton == null)
-						leftButton = (UIButton)btnLTrans.gameObject.AddComponent<UIButton>();
+						leftButton = leftButtonTrans.gameObject.AddComponent<UIButton>();
 
 					UIEventListener.Get(leftButton.gameObject).onClick = OnClickButtonLeft;
 				}
@@ -85,10 +85,10 @@ using UnityEngine;
 	
 			if (leftLabel == null)
 			{
-				Transform LLow = _panel.transform.Find("Center/Panel/Buttons/(Button)NoButton/(Label)no_button_label"); ;
-				if (LLow != null)
+				Transform leftLabelTrans = _panel.transform.Find("Center/Panel/Buttons/(Button)NoButton/(Label)no_button_label");
+				if (leftLabelTrans != null)
 				{
-					leftLabel = LLow.GetComponent<UILabel>();
+					leftLabel = leftLabelTrans.GetComponent<UILabel>();
 					UILoading.SetFont(leftLabel);
 				}
 				else
@@ -100,12 +100,12 @@ using UnityEngine;
 	
 			if (rightButton == null)
 			{
-				Transform btnhTrans = _panel.transform.Find("Center/Panel/Buttons/(Button)YesButton");
-				if (btnhTrans != null)
+				Transform rightButtonTrans = _panel.transform.Find("Center/Panel/Buttons/(Button)YesButton");
+				if (rightButtonTrans != null)
 				{
-					rightButton = btnhTrans.GetComponent<UIButton>();
+					rightButton = rightButtonTrans.GetComponent<UIButton>();
 					if (rightButton == null)
-						rightButton = (UIButton)btnhTrans.gameObject.AddComponent<UIButton>();
+						rightButton = rightButtonTrans.gameObject.AddComponent<UIButton>();
 
 					UIEventListener.Get(rightButton.gameObject).onClick = OnClickButtonRight;
 				}
@@ -118,10 +118,10 @@ using UnityEngine;
 	
 			if (rightLabel == null)
 			{
-				Transform btnhLow = _panel.transform.Find("Center/Panel/Buttons/(Button)YesButton/(Label)yes_button_label");
-				if (btnhLow != null)
+				Transform rightLabelTrans = _panel.transform.Find("Center/Panel/Buttons/(Button)YesButton/(Label)yes_button_label");
+				if (rightLabelTrans != null)
 				{
-					rightLabel = btnhLow.GetComponent<UILabel>();
+					rightLabel = rightLabelTrans.GetComponent<UILabel>();
 					UILoading.SetFont(rightLabel);
 				}
 				else
@@ -131,13 +131,13 @@ using UnityEngine;
 				}
 			}
 	
-			if (tipsLable == null)
+			if (tipsLabel == null)
 			{
 				Transform tipsTrans = _panel.transform.Find("Center/Panel/Content/(Label)content_label");
 				if (tipsTrans != null)
 				{
-					tipsLable = tipsTrans.GetComponent<UILabel>();
-					UILoading.SetFont(tipsLable);
+					tipsLabel = tipsTrans.GetComponent<UILabel>();
+					UILoading.SetFont(tipsLabel);
 				}
 				else
 				{
@@ -435,8 +435,8 @@ using UnityEngine;
 			else
 				rightText = right;
 	
-			if (tipsLable != null)
-				tipsLable.text = tips;
+			if (tipsLabel != null)
+				tipsLabel.text = tips;
 			else
 				tipsText = tips;
 		}

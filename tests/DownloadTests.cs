@@ -152,7 +152,7 @@ public class RatelimitingTests : IDisposable
 	[Fact]
 	public void DelaysOverTheLimitToggleAndStop()
 	{
-		RatelimitingMgr.SetlimitSpeed(1);
+		RatelimitingMgr.SetLimitSpeed(1);
 		int delay = Feed(800, 64 * 1024);
 		Assert.True(delay > 2);
 		Assert.Equal(1, RatelimitingMgr.G_LimitSpeed);

@@ -152,7 +152,7 @@ public class PackTests : IDisposable
 		string local = Path.Combine(dir, "bad.pack");
 		var info = new AssetInfoEx("", local, 1, false, false);
 		info.CalculateHasDown(false);
-		info.AddDate(new byte[1], 0, 1);
+		info.AddData(new byte[1], 0, 1);
 		Assert.True(info.Completed());
 		info.DeletedFile();
 		Assert.False(File.Exists(local));
@@ -165,8 +165,8 @@ public class PackTests : IDisposable
 		var ignore = new Dictionary<string, byte> { { "a", 0 } };
 		using (var cdn = new Cdn())
 		{
-			foreach (var (name, type, written) in new[] { ("p", eAssetTaskType.New, "old"), ("resources_1first", eAssetTaskType.FoeceUpdate, "old"),
-				("resources_forceupdate", eAssetTaskType.FoeceUpdate, "new a") })
+			foreach (var (name, type, written) in new[] { ("p", eAssetTaskType.New, "old"), ("resources_1first", eAssetTaskType.ForceUpdate, "old"),
+				("resources_forceupdate", eAssetTaskType.ForceUpdate, "new a") })
 			{
 				Directory.CreateDirectory(Path.Combine(dir, "out"));
 				File.WriteAllText(Out("a"), "old");
@@ -228,7 +228,7 @@ public class PackTests : IDisposable
 			Assert.False(AssetPackManagerEx.IsLoadAsset("assets/a.x"));
 			Assert.True(manager.CheckAssets());
 			Assert.True(manager.HasForceUpdate());
-			manager.EnqueueFoeceUpdateAssetPackList();
+			manager.EnqueueForceUpdateAssetPackList();
 			Assert.Equal(true, Load(manager));
 			Assert.False(manager.HasForceUpdate());
 			Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "assets/a.x")));
@@ -265,20 +265,20 @@ public class PackTests : IDisposable
 			Assert.True(manager.CheckAssets());
 			Assert.Equal(5, manager.PackCount);
 			Assert.Equal(New.Length + newer.Length + script.Length + force.Length + first.Length, manager.ProgressTotalSize);
-			Assert.Equal(script.Length + force.Length + first.Length, manager.ProgressFoeceUpdateTotalSize);
+			Assert.Equal(script.Length + force.Length + first.Length, manager.ProgressForceUpdateTotalSize);
 		}
 		Assert.True(manager.HasNewAsset() && manager.HasUpdateAsset() && manager.HasForceUpdate());
 
 		// Counts are of bytes still to fetch, from packs whose names sort up to the one asked for.
 		Assert.Equal(New.Length - 50 + newer.Length, manager.GetPreDownLoadCount("p_newer"));
 		Assert.Equal(0, manager.GetPreDownLoadCount("p_other"));
-		manager.GetSectionDonwLoadCount("p_newer");
+		manager.GetSectionDownLoadCount("p_newer");
 		Assert.Equal(New.Length - 50 + newer.Length, manager.ProgressSectionUnloadSize);
 		for (int i = 0; i < 2; i++)
 		{
 			manager.WindUpAnAccount();
 			Assert.Equal(110, manager.ProgressDoneSize);
-			Assert.Equal(60, manager.ProgressFoeceUpdateDoneSize);
+			Assert.Equal(60, manager.ProgressForceUpdateDoneSize);
 		}
 
 		// Release(true) drops the queue and the server version file: a later run has nothing to do.
@@ -329,7 +329,7 @@ public class PackTests : IDisposable
 			Assert.True(File.Exists(Remote));
 
 			order.Clear();
-			manager.EnqueueFoeceUpdateAssetPackList();
+			manager.EnqueueForceUpdateAssetPackList();
 			Assert.Equal(true, Load(manager));
 			Assert.Equal(new[] { "resources_script", "resources_forceupdate", "resources_forceupdate3", "resources_forceupdate10", "resources_1first" }, order);
 			Assert.Equal("f", File.ReadAllText(Path.Combine(dir, "assets/f.x")));

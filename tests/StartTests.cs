@@ -108,7 +108,7 @@ public class StartTests : IDisposable
 	}
 
 	static UIPopDialog Dialog { get { return UIPopDialog.Instance; } }
-	static string[] DialogTexts() { return new[] { Dialog.tipsLable.text, Dialog.leftButton.gameObject.activeSelf ? Dialog.leftLabel.text : null, Dialog.rightLabel.text }; }
+	static string[] DialogTexts() { return new[] { Dialog.tipsLabel.text, Dialog.leftButton.gameObject.activeSelf ? Dialog.leftLabel.text : null, Dialog.rightLabel.text }; }
 	static void Click(UIButton button) { UIEventListener.Get(button.gameObject).onClick(button.gameObject); }
 	static UILabel Tips { get { return UILoading.Instance._panel.transform.Find("Center/(Label)tips_label").GetComponent<UILabel>(); } }
 
@@ -206,7 +206,7 @@ public class StartTests : IDisposable
 		Application.internetReachability = NetworkReachability.NotReachable;
 		RunUntil(() => Dialog.IsOpen);
 		Assert.True(Logged("Download remote Decode Fail"));
-		Assert.Equal("Network problem, please check your connection.", Dialog.tipsLable.text);
+		Assert.Equal("Network problem, please check your connection.", Dialog.tipsLabel.text);
 		Click(Dialog.leftButton);
 		Assert.True(quit);
 		Assert.False(Logged("ActionRecord CheckComplete"));

@@ -163,10 +163,10 @@ public class VersionTests : IDisposable
 		Assert.Equal("0.0.0", new IntVersionEx("1.2").ToStringVersion());
 		Assert.Equal("0.0.0", new IntVersionEx("1.x.3").ToStringVersion());
 		var older = new IntVersionEx("2.0.5");
-		Assert.Equal(0, v.Campare(older, 2));
-		Assert.True(v.Campare(older) < 0);
-		Assert.True(v.Campare(older, 5) < 0);
-		Assert.Equal(0, new IntVersionEx("2.7.9").Campare(older, 1));
+		Assert.Equal(0, v.Compare(older, 2));
+		Assert.True(v.Compare(older) < 0);
+		Assert.True(v.Compare(older, 5) < 0);
+		Assert.Equal(0, new IntVersionEx("2.7.9").Compare(older, 1));
 
 		var s = new StringVersionEx("1.2.150");
 		s.VersionAdd();
