@@ -206,7 +206,7 @@ public class AssetPackDownloadTaskEx : IDisposable
 
 
             Dictionary<string, TextLineEx> fileList = m_decode.FileList;
-            List<AssetInfoEx> cInfoList = new List<AssetInfoEx>();
+            List<AssetInfoEx> fileInfoList = new List<AssetInfoEx>();
 
             // With no ignore list, every file is treated as owned by this pack and written.
             bool noOtherPackUse = ignoreList != null;
@@ -239,27 +239,27 @@ public class AssetPackDownloadTaskEx : IDisposable
                 }
 
                 AssetInfoEx info = new AssetInfoEx("", saveDirect + fileName, item.Value.size, true, useByOtherPack);
-                cInfoList.Add(info);
+                fileInfoList.Add(info);
 
                 // Keys are recorded as they appear in the decode block, before the slashes are
                 // normalised.
                 if (!useByOtherPack) m_writeFileList.Add(item.Key);
             }
             
-            m_fileCount = cInfoList.Count;
+            m_fileCount = fileInfoList.Count;
             // Packed data starts after the header and decode block, at 16 + 4 + decodeSize.
-            using (CompressListByList cbb = new CompressListByList(fs, m_pack.md5Code, MD5_CODE_LENGTH + DECODE_SIZE_LENGTH + m_decodeSize, cInfoList))
+            using (CompressListByList compress = new CompressListByList(fs, m_pack.md5Code, MD5_CODE_LENGTH + DECODE_SIZE_LENGTH + m_decodeSize, fileInfoList))
             {
-                if (cbb.IsEqual())
+                if (compress.IsEqual())
                 {
-                    result = cbb.DecodeAllFile(out m_compressCount, out percent);
+                    result = compress.DecodeAllFile(out m_compressCount, out percent);
                     if (result)
                     {
-                        cbb.MoveTempToLocal(out percent);
+                        compress.MoveTempToLocal(out percent);
                     }
                     else
                     {
-                        cbb.DeletedTempFile();
+                        compress.DeletedTempFile();
                     }
                 }
                 else
@@ -272,7 +272,7 @@ public class AssetPackDownloadTaskEx : IDisposable
                     LogForThread.Log("Loaded File MD5 code is not equal decode file MD5 code . Pack = " + m_pack.localPath);
                 }
 
-                cbb.Dispose();
+                compress.Dispose();
             }
 
             if (fs != null)
@@ -348,7 +348,7 @@ public class AssetPackDownloadTaskEx : IDisposable
     /// </summary>
     public TextConfigContainerEx GetDecode(int length, string path)
     {
-        TextConfigContainerEx ccc = null;
+        TextConfigContainerEx decode = null;
         int perReadMaxSize = 32 * 1024;
         int readSum = 0;
         int readCount = 0;
@@ -388,7 +388,7 @@ public class AssetPackDownloadTaskEx : IDisposable
                     if (totalWriteCount == length)
                     {
                         memoryStream.Position = 0;
-                        ccc = new TextConfigContainerEx(memoryStream);
+                        decode = new TextConfigContainerEx(memoryStream);
                     }
                     else
                     {
@@ -408,7 +408,7 @@ public class AssetPackDownloadTaskEx : IDisposable
             LogForThread.DebugLogException(e);
         }
 
-        return ccc;
+        return decode;
     }
 
     /// <summary>
@@ -417,7 +417,7 @@ public class AssetPackDownloadTaskEx : IDisposable
     /// </summary>
     public static TextConfigContainerEx GetDecode(int length, Stream stream)
     {
-        TextConfigContainerEx ccc = null;
+        TextConfigContainerEx decode = null;
         int perReadMaxSize = 32 * 1024;
         int readSum = 0;
         int readCount = 0;
@@ -457,7 +457,7 @@ public class AssetPackDownloadTaskEx : IDisposable
                     if (totalWriteCount == length)
                     {
                         memoryStream.Position = 0;
-                        ccc = new TextConfigContainerEx(memoryStream);
+                        decode = new TextConfigContainerEx(memoryStream);
                     }
                     else
                     {
@@ -472,7 +472,7 @@ public class AssetPackDownloadTaskEx : IDisposable
             LogForThread.DebugLogException(e);
         }
 
-        return ccc;
+        return decode;
     }
 
 

@@ -647,7 +647,7 @@ public class AssetPackManagerEx
         _packTasksDownload.Clear();
         _progress.doneSectionSize = 0;
         Dictionary<string, int> fileListLayIndex = new Dictionary<string, int>();
-        Dictionary<string, AssetPackDownloadTaskEx> d = new Dictionary<string, AssetPackDownloadTaskEx>();
+        Dictionary<string, AssetPackDownloadTaskEx> forceUpdateTasks = new Dictionary<string, AssetPackDownloadTaskEx>();
         int lay;
         string key;
         foreach (KeyValuePair<string, AssetPackDownloadTaskEx> item in _packTasks)
@@ -657,7 +657,7 @@ public class AssetPackManagerEx
                 // FIRST_PACK is left out here so it can be added once, at the very end, below.
                 if (item.Value.TaskType == eAssetTaskType.ForceUpdate && !item.Key.Equals(FIRST_PACK))
                 {
-                    d.Add(item.Key, item.Value);
+                    forceUpdateTasks.Add(item.Key, item.Value);
                     _progress.doneSectionSize += item.Value.TotalSize - item.Value.DownloadSize;
 
                     // Priority order: an unparsable name gets -2, SCRIPT_SOURCE gets -1, the bare
@@ -706,7 +706,7 @@ public class AssetPackManagerEx
                 }
             }
             fileListLayIndex.Remove(key);
-            if (!_packTasksDownload.ContainsKey(key)) _packTasksDownload.Add(key, d[key]);
+            if (!_packTasksDownload.ContainsKey(key)) _packTasksDownload.Add(key, forceUpdateTasks[key]);
         }
         // FIRST_PACK is queued last whatever its state. The worker thread skips it if it is
         // already completed.
@@ -914,9 +914,9 @@ public class AssetPackManagerEx
         }
     }
 
-    private void SetAssetsVersion(AssetPackDownloadTaskEx monitor)
+    private void SetAssetsVersion(AssetPackDownloadTaskEx task)
     {
-        string packName = monitor.PackName;
+        string packName = task.PackName;
         StringVersionEx version = _xmlServerVersion.GetPackVersion(packName);
         string previousPack = _xmlServerVersion.GetPackPreviousPack(packName);
         string md5 = _xmlServerVersion.GetPackMD5Code(packName);

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 public class DecodeExistFile : DecodeEx
 {
 	Dictionary<string, byte> _textLine;
-	public Dictionary<string, byte> TextLineEx
+	public Dictionary<string, byte> TextLines
 	{
 		get { return _textLine; }
 	}

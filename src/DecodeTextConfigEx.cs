@@ -16,7 +16,7 @@ public class DecodeTextConfigEx : DecodeEx
 	private Dictionary<string, TextLineEx> _textLine;
     private StringVersionEx _version = null;
 
-    public Dictionary<string, TextLineEx> TextLineEx
+    public Dictionary<string, TextLineEx> TextLines
     {
         get { return _textLine; }
     }

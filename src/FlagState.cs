@@ -40,7 +40,7 @@ public class FlagState
     /// <summary>
     /// 设置为非激活状态
     /// </summary>
-    public void SetFade()
+    public void SetInactive()
     {
         m_state = false;
     }

@@ -181,7 +181,7 @@ public class HttpDownloadForUnityEx : IDisposable
     public HttpDownloadForUnityEx(string url, string savePath, int timeout, bool keepAlive, bool needOld, FlagState state)
     {
         // timeout is in milliseconds and is only applied on the synchronous path. Passing a shared
-        // FlagState lets the caller stop the transfer with SetFade or Close; with null, a private
+        // FlagState lets the caller stop the transfer with SetInactive or Close; with null, a private
         // one is used.
         m_log = true;
         m_disposed = false;

@@ -965,7 +965,7 @@ public class LoadingScript :MonoBehaviour
 			{
 				if (to.HasPackVersion(p.Key))
 				{
-					to.SetPackVersion(p.Key, p.Value.intVersion);
+					to.SetPackVersion(p.Key, p.Value.version);
 				}
 				else
 				{
@@ -1007,28 +1007,28 @@ public class LoadingScript :MonoBehaviour
 	
 	private bool ForUpdate()
     {
-        bool rlt = true;
+        bool allLoaded = true;
         if (m_scriptsLoadList.Count > 0)
         {
 			int count = m_scriptsLoadList.Count;
-			eLoadCompletedType rlt3;
-			bool rlt2;
+			eLoadCompletedType loadResult;
+			bool finished;
 			int i = 0;
             for ( ; i < count; i++)
             {
-				rlt2 = false;
-                rlt3 = CheckLoad(m_scriptsLoadList[i]);
-                if (rlt3 == eLoadCompletedType.Success)
+				finished = false;
+                loadResult = CheckLoad(m_scriptsLoadList[i]);
+                if (loadResult == eLoadCompletedType.Success)
                 {
                     m_scripts.Add(m_scriptsLoadList[i].path, m_scriptsLoadList[i].script);
-					rlt2 = true;
+					finished = true;
                 }
-                else if(rlt3 == eLoadCompletedType.Fail)
+                else if(loadResult == eLoadCompletedType.Fail)
                 {
-					rlt2 = true;
+					finished = true;
                 }
 				
-                if (rlt2)
+                if (finished)
                 {
                     m_scriptsLoadList[i].Release();
                     m_scriptsLoadList.RemoveAt(i);
@@ -1037,9 +1037,9 @@ public class LoadingScript :MonoBehaviour
                 }
 				break;
             }
-            rlt = count == 0;
+            allLoaded = count == 0;
         }
-        return rlt;
+        return allLoaded;
     }
 	
  
@@ -1197,25 +1197,25 @@ public class LoadingScript :MonoBehaviour
         }
         else
         {
-            Type tgs = null;
-            Assembly[] aa = AppDomain.CurrentDomain.GetAssemblies();
-            if (aa.Length > 0)
+            Type type = null;
+            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            if (assemblies.Length > 0)
             {
-                foreach (Assembly a in aa)
+                foreach (Assembly a in assemblies)
                 {
 					if (a != null && (a.FullName.Contains("Assembly-CSharp") || a.FullName.Contains("GameLib")))
                     {
-                        tgs = a.GetType(name);
-                        if (tgs != null)
+                        type = a.GetType(name);
+                        if (type != null)
                         {
                             break;
                         }
                     }
                 }
             }
-            if (tgs != null)
+            if (type != null)
             {
-                gameObject.AddComponent(tgs);
+                gameObject.AddComponent(type);
                 SendMessageToMain();
             }
             else
@@ -1242,18 +1242,18 @@ public class LoadingScript :MonoBehaviour
     {
         if (m_scripts.ContainsKey(path))
         {
-            Assembly tg = m_scripts[path];
-            if (tg != null)
+            Assembly assembly = m_scripts[path];
+            if (assembly != null)
             {
-                Type tgs = tg.GetType(name);
-                if (tgs != null)
+                Type type = assembly.GetType(name);
+                if (type != null)
                 {
                     GameObject obj = GameObject.Find(gameobjectName);
 					if (obj == null)
                     {
                         obj = new GameObject(gameobjectName);
                     }
-                    obj.AddComponent(tgs);
+                    obj.AddComponent(type);
                 }
                 else
                 {
@@ -1378,10 +1378,10 @@ public class LoadingScript :MonoBehaviour
 			{
 				byte[] data = new byte[www.bytes.Length];
 				www.bytes.CopyTo(data, 0);
-				MemoryStream xml = new MemoryStream(data);
+				MemoryStream stream = new MemoryStream(data);
 				if (www.assetBundle != null)
 					www.assetBundle.Unload(true);
-				return xml;
+				return stream;
 			}
 			else
 			{

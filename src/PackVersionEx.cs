@@ -1,20 +1,20 @@
 public class PackVersionEx
 {
     public string          packname;
-    public StringVersionEx intVersion;
-    public string          previousPackPack;
+    public StringVersionEx version;
+    public string          previousPack;
     public string          md5Code;
     public long            packSize;
     public long            decodeSize;
 
-    public PackVersionEx(StringVersionEx version, string sPackname, string previousPackPack, string md5Code, long packS, long decodeS)
+    public PackVersionEx(StringVersionEx version, string packName, string previousPack, string md5Code, long packSize, long decodeSize)
     {
-        packname = sPackname;
-        intVersion = version;
-        this.previousPackPack = previousPackPack;
+        packname = packName;
+        this.version = version;
+        this.previousPack = previousPack;
         this.md5Code = md5Code;
-        packSize = packS;
-        decodeSize = decodeS;
+        this.packSize = packSize;
+        this.decodeSize = decodeSize;
     }
 
     /// <summary>
@@ -22,12 +22,12 @@ public class PackVersionEx
     /// </summary>
     public int Compare(PackVersionEx v)
     {
-        return intVersion.Compare(v.intVersion);
+        return version.Compare(v.version);
     }
 
     public PackVersionEx Clone()
     {
         // The clone shares the same StringVersionEx instance instead of copying it.
-        return new PackVersionEx(intVersion, packname, previousPackPack, md5Code, packSize, decodeSize);
+        return new PackVersionEx(version, packname, previousPack, md5Code, packSize, decodeSize);
     }
 }

@@ -8,7 +8,7 @@ public class TextConfigContainerEx
 {
     private DecodeTextConfigEx _decodeTextConfig;
 
-    public Dictionary<string, TextLineEx> FileList { get { return _decodeTextConfig.TextLineEx; } }
+    public Dictionary<string, TextLineEx> FileList { get { return _decodeTextConfig.TextLines; } }
     /// <summary>
     /// This is always FileList.Count; the zero check changes nothing.
     /// </summary>

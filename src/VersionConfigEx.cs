@@ -183,8 +183,8 @@ public class DecodeTextVersionEx : DecodeEx
     {
         StringBuilder builder = new StringBuilder();
         SetValue(builder, PACKNAME, textLine.packname);
-        SetValue(builder, VERSION, textLine.intVersion.version);
-        SetValue(builder, PREVIOUS_PACK, textLine.previousPackPack);
+        SetValue(builder, VERSION, textLine.version.version);
+        SetValue(builder, PREVIOUS_PACK, textLine.previousPack);
 		SetValue(builder, MD5, textLine.md5Code);
         SetValue(builder, PACK_SIZE, textLine.packSize);
         SetValue(builder, DECODE_SIZE, textLine.decodeSize);
@@ -354,7 +354,7 @@ public class DecodeTextVersionEx : DecodeEx
     /// </summary>
     public void SetTextLine(PackVersionEx textLine, StringVersionEx version)
     {
-        textLine.intVersion = new StringVersionEx(version.version);
+        textLine.version = new StringVersionEx(version.version);
     }
     /// <summary>
     /// _path changes only after a full successful write, unlike DecodeTextConfigEx.Save, which sets
@@ -665,7 +665,7 @@ public class TextVersionContainerEx
     {
         PackVersionEx packVersion;
         if (_versions.TryGetValue(packName, out packVersion))
-            return packVersion.intVersion;
+            return packVersion.version;
         return null;
     }
 
@@ -768,15 +768,15 @@ public class TextVersionContainerEx
     /// <summary>
     /// The pack setters below change memory only; call Save to persist.
     /// </summary>
-    public void SetPackPreviousPack(string packName, string previousPackPack)
+    public void SetPackPreviousPack(string packName, string previousPack)
     {
         if (_versions.ContainsKey(packName))
-            _versions[packName].previousPackPack = previousPackPack;
+            _versions[packName].previousPack = previousPack;
     }
     public string GetPackPreviousPack(string packName)
     {
         if (_versions.ContainsKey(packName))
-            return _versions[packName].previousPackPack;
+            return _versions[packName].previousPack;
         return string.Empty;
     }
 

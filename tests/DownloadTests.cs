@@ -73,7 +73,7 @@ public class DownloadTests : IDisposable
 	public void StoppedDownloadKeepsItsPartAndResumes()
 	{
 		var flag = new FlagState();
-		flag.SetFade();
+		flag.SetInactive();
 		string path = Path.Combine(dir, "pack");
 		Assert.False(Get(url, path, false, false, flag).Result);
 		long part = new FileInfo(path).Length;

@@ -41,7 +41,7 @@ public class VersionTests : IDisposable
 			Assert.Equal(2, v.Count);
 			PackVersionEx p = v.GetPack("resources_2second");
 			Assert.Equal("1.0.2 resources_1first md5resources_2second 300 7",
-				string.Join(" ", p.intVersion.version, p.previousPackPack, p.md5Code, p.packSize, p.decodeSize));
+				string.Join(" ", p.version.version, p.previousPack, p.md5Code, p.packSize, p.decodeSize));
 			Assert.Equal("", v.GetPackPreviousPack("resources_1first"));
 			Assert.Equal("resources_2second", v.GetMaxPackName());
 		};
@@ -145,13 +145,13 @@ public class VersionTests : IDisposable
 		exist.Save();
 		var reread = new DecodeExistFile(path);
 		Assert.True(reread.HasKey("a/1.x") && reread.HasKey("b/2.x"));
-		Assert.Equal(2, reread.TextLineEx.Count);
+		Assert.Equal(2, reread.TextLines.Count);
 		exist.Clear();
 		exist.Save();
 		Assert.Equal("", File.ReadAllText(path));
 
 		var fromStream = new DecodeExistFile(new MemoryStream(Encoding.UTF8.GetBytes("x\n\nx\ny\n")));
-		Assert.Equal(2, fromStream.TextLineEx.Count);
+		Assert.Equal(2, fromStream.TextLines.Count);
 	}
 
 	[Fact]
