@@ -671,10 +671,9 @@ public class AssetPackManagerEx
                     }
                     else
                     {
-                        string temp = item.Key;
-                        temp = temp.Remove(0, ADD_PACK_NAME.Length);
+                        string suffix = item.Key.Remove(0, ADD_PACK_NAME.Length);
 
-                        if (!int.TryParse(temp, out lay))
+                        if (!int.TryParse(suffix, out lay))
                         {
                             LogForThread.Log("AssetPackManagerEx EnqueueForceUpdateAssetPackList Enqueue ADD_PACK_NAME List error , PackName = " + item.Key);
                             lay = -2;
@@ -841,8 +840,7 @@ public class AssetPackManagerEx
             }
         }
 
-		object paramer = isSuccess;
-        if (m_eventUpdateThreadCompleted != null) m_eventUpdateThreadCompleted(paramer);
+        if (m_eventUpdateThreadCompleted != null) m_eventUpdateThreadCompleted(isSuccess);
 		LogForThread.LogError ("UpdateAssetsThreadProc Comleted");
     }
 

@@ -87,7 +87,7 @@ public class CombineChildren : MonoBehaviour
 					gameObject.AddComponent<MeshRenderer>();
                 
 				((MeshFilter)GetComponent( typeof( MeshFilter ) )).mesh = MeshCombineUtility.Combine( combineInstances, generateTriangleStrips );
-				GetComponent<Renderer>().material = (Material)kvp.Key;
+				GetComponent<Renderer>().material = kvp.Key;
 				GetComponent<Renderer>().enabled = true;
 
 			}
@@ -101,7 +101,7 @@ public class CombineChildren : MonoBehaviour
 				go.transform.localPosition = Vector3.zero;
 				go.AddComponent( typeof( MeshFilter ) );
 				go.AddComponent<MeshRenderer>();
-				go.GetComponent<Renderer>().material = (Material)kvp.Key;
+				go.GetComponent<Renderer>().material = kvp.Key;
 				((MeshFilter)go.GetComponent( typeof( MeshFilter ) )).mesh = MeshCombineUtility.Combine( combineInstances, generateTriangleStrips );
 			}
 		}

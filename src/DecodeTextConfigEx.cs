@@ -150,7 +150,6 @@ public class DecodeTextConfigEx : DecodeEx
                 continue;
             haveVersion = true;
             String versionS = GetValue(VERSION, buffer);
-            String gameVerS = GetValue(GAMEVERSION, buffer);
             _version.SetVersion(new IntVersionEx(versionS));
         }
         while (!stream.EndOfStream)
@@ -212,19 +211,17 @@ public class DecodeTextConfigEx : DecodeEx
             return String.Empty;
 
         int eIndex = s.IndexOf(eMark);
-        int start = sMark.Length;
         string res;
-        int SI = sIndex + start;
+        int valueStart = sIndex + sMark.Length;
         if (eIndex < sIndex)
         {
-            res = s.Substring(SI);
+            res = s.Substring(valueStart);
         }
         else
         {
-            res = s.Substring(SI, eIndex - SI);
+            res = s.Substring(valueStart, eIndex - valueStart);
         }
-        res = res.Trim();
-        return res;
+        return res.Trim();
     }
     private void SetValue(StringBuilder builder, string name, string value)
     {

@@ -130,7 +130,7 @@ public class HttpDownloadSynchro : IDisposable
             {
                 // 200 instead of 206 means the whole file is sent. That is normal when no Range
                 // was added, but after a resume the length check below then fails.
-                if ((int)response.StatusCode == 200)
+                if (response.StatusCode == HttpStatusCode.OK)
                     Debug.Log("文件不支持Range部分下载");
                 // The body must be exactly the missing part. With fileSize 1,000 and 400 bytes on
                 // disk, 600 are expected.

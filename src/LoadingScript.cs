@@ -298,7 +298,7 @@ public class LoadingScript :MonoBehaviour
 		
 		
 		ShowUIProgress(0);
-		ActionRecordMgr.Record(2);
+		ActionRecordMgr.Record((int)eRecordEnum.CheckUpdate);
 		if(Config.Instance.UseUpdateAsset)
 		{
 			ServicePointManager.DefaultConnectionLimit = 50;
@@ -896,7 +896,7 @@ public class LoadingScript :MonoBehaviour
 
 	private void EnterGame(object parm)
 	{
-		ActionRecordMgr.Record(3);
+		ActionRecordMgr.Record((int)eRecordEnum.CheckComplete);
         if (m_versionLocal == null || m_remoteVersionPath == null)
         {
             if (m_versionLocal == null)
@@ -1045,7 +1045,7 @@ public class LoadingScript :MonoBehaviour
  
     private void Completed()
 	{
-		ActionRecordMgr.Record(4);
+		ActionRecordMgr.Record((int)eRecordEnum.PreLoad);
         CreateMain(m_mainScriptPath, m_mainName);
         CreateAllOther();
 
@@ -1095,8 +1095,7 @@ public class LoadingScript :MonoBehaviour
 	
 	private void SetState(object parm)
 	{	
-		eLoadingUpdateState state = (eLoadingUpdateState)parm;
-		SetState(state);
+		SetState((eLoadingUpdateState)parm);
 	}
 	
 	private void SetState(eLoadingUpdateState state)
@@ -1513,7 +1512,7 @@ public class LoadingScript :MonoBehaviour
 	private void ShowForceUpdateUIProgress(float compressPercent, long doneSize, long totalSize)
 	{
 			string unit = "B";
-			float tempSize = (float)doneSize;
+			float tempSize = doneSize;
 			if (tempSize > 1024)
 			{
 				unit = "KB";
@@ -1527,7 +1526,7 @@ public class LoadingScript :MonoBehaviour
 			}
 			compressPercent *= 50;
 	
-			ShowUIProgress((float)doneSize /(float) totalSize);
+			ShowUIProgress((float)doneSize / totalSize);
 			if (compressPercent > 0)
 			{
 				ShowUIText(GetText(13) + tempSize.ToString("f2") + unit + " / " + m_fTotalSize.ToString("f2") + m_unit + ")," + GetText(14) + ":" + compressPercent.ToString("f2") + " %");
@@ -1540,7 +1539,7 @@ public class LoadingScript :MonoBehaviour
 	
 	private void ShowCopyFileUIProgress(int index, int totalSize)
 	{
-		ShowUIProgress((float)index / (float)totalSize);	
+		ShowUIProgress((float)index / totalSize);	
 		ShowUIText(GetText(15) + index.ToString() + " / " + totalSize.ToString() + GetText(16));
 	}
 	

@@ -143,7 +143,7 @@ public static class RatelimitingMgr
                 {
                     // Bytes per second divided by 1024, i.e. KB/s; e.g. 2,048,000 bytes over 1.0 s
                     // gives 2000.
-                    G_DownLoad_Speed =((double)_g_flow_count / _g_time_continued) / 1024.0F;
+                    G_DownLoad_Speed =(_g_flow_count / _g_time_continued) / 1024.0F;
                     _g_flow_all_count += _g_flow_count;
                     _g_time_all_continued += _g_time_continued;
 
@@ -192,7 +192,7 @@ public static class RatelimitingMgr
                     {
                         lock (_g_flow_lock)
                         {
-                            _g_limit_speed = ((double)_g_flow_limit_count / _g_time_limit_continued) / 1024.0F;
+                            _g_limit_speed = (_g_flow_limit_count / _g_time_limit_continued) / 1024.0F;
                             _g_flow_limit_count = 0;
                         }
 

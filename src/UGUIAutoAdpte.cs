@@ -17,8 +17,8 @@ public class UGUIAutoAdpte : MonoBehaviour{
 		width = Screen.width;
 		height = Screen.height;
 		
-		float scaleX = (float)baseWidth/(float)width;
-		float scaleY = (float)baseHeight/(float)height;
+		float scaleX = (float)baseWidth/width;
+		float scaleY = (float)baseHeight/height;
 		
 		if(canvas != null){
 			// Example: a 2436x1125 screen gives 0.548 against 0.667, so the canvas matches height.

@@ -210,7 +210,7 @@ public class UILoading
 
 	private void CreatePanel(AssetBundle bundle)
 	{
-		_panel = UnityEngine.Object.Instantiate(bundle.LoadAsset<GameObject>("panel_ui_loading")) as GameObject;
+		_panel = UnityEngine.Object.Instantiate(bundle.LoadAsset<GameObject>("panel_ui_loading"));
 		LocalToUIRoot(_panel);
 		_panel.SetActive(false);
 

@@ -208,7 +208,7 @@ using UnityEngine;
 						_panelLoader.Dispose();
 						_panelLoader = null;
 
-						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb")) as GameObject;
+						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb"));
 
 						if (_panel != null)
 						{
@@ -255,7 +255,7 @@ using UnityEngine;
 							return;
 						}
 
-						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb")) as GameObject;
+						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb"));
 
 						if (_panel != null)
 						{
@@ -332,7 +332,7 @@ using UnityEngine;
 					}
 					else
 					{
-						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb")) as GameObject;
+						_panel = UnityEngine.Object.Instantiate(_panelAB.LoadAsset<GameObject>("panel_ui_loadassetmsb"));
 						if (_panel != null)
 						{
 							UILoading.LocalToUIRoot(_panel);

@@ -168,10 +168,9 @@ public class DecodeTextVersionEx : DecodeEx
 
         if (!string.IsNullOrEmpty(packName) && !string.IsNullOrEmpty(version))
         {
-            StringVersionEx ver = new StringVersionEx(version);
             // Both strings are already trimmed by GetValue, so the Trim calls leave them as they
             // are.
-            return new PackVersionEx(ver, packName, previousPackP.Trim(), md5Code.Trim(), packSize, decodeSize);
+            return new PackVersionEx(new StringVersionEx(version), packName, previousPackP.Trim(), md5Code.Trim(), packSize, decodeSize);
         }
 		else
 		{
@@ -219,19 +218,17 @@ public class DecodeTextVersionEx : DecodeEx
 			return String.Empty;
 
 		int eIndex = s.IndexOf(eMark);
-		int start = sMark.Length;
 		string res;
-		int SI = sIndex + start;
+		int valueStart = sIndex + sMark.Length;
 		if (eIndex < sIndex)
 		{
-			res = s.Substring(SI);
+			res = s.Substring(valueStart);
 		}
 		else
 		{
-			res = s.Substring(SI, eIndex - SI);
+			res = s.Substring(valueStart, eIndex - valueStart);
 		}
-		res = res.Trim();
-		return res;
+		return res.Trim();
 	}
 
 	private void SetValue(StringBuilder builder, string name, string value)
