@@ -12,8 +12,8 @@ using Xunit;
 public class StartMain : MonoBehaviour { void Start() { UnityEngine.Debug.Log("StartMain started"); } }
 public class StartOther : MonoBehaviour { }
 
-// The start as the host runs it (DESIGN 7, jobs 1, 2, 4, 10, 11, 12, 15): GameRoot and LoadingScript on one
-// scene object, the project's StreamingAssets (copied) and Resources, nginx on 127.0.0.1 as the CDN.
+// The start as the host runs it: GameRoot and LoadingScript on one scene object, the project's
+// StreamingAssets (copied) and Resources, nginx on 127.0.0.1 as the CDN.
 public class StartTests : IDisposable
 {
 	static readonly string Project = FindProject(AppDomain.CurrentDomain.BaseDirectory);
