@@ -237,7 +237,7 @@ public class AssetPackManagerEx
         }
     }
 
-    public void RegistSetPackVersion(UpdateAssetsCallback eventFunction)
+    public void RegisterSetPackVersion(UpdateAssetsCallback eventFunction)
     {
         // When loading is disabled, the callback is invoked at once with null and not kept.
         if (!m_canLoadAsset)

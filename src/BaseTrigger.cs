@@ -14,7 +14,7 @@ public class BaseTrigger : MonoBehaviour
 	public event Action<GameObject> onTriggerExit;
 	#endregion
 
-	#region uinty callback
+	#region unity callback
 	#region editor only
 	/// <summary>
 	/// The gizmo matrix is the object's transform, so the collider's local center and size line up

@@ -19,7 +19,7 @@ public abstract class CompressList : Compress
 
     protected bool m_isCompleted;
 
-    public abstract bool DecodeAllFile(out int currentDecord, out float percent);
+    public abstract bool DecodeAllFile(out int currentDecoded, out float percent);
 
     /// <summary>
     /// 需要解压的文件数

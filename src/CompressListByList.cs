@@ -27,10 +27,10 @@ public class CompressListByList : CompressList
     /// byte count, so list order and sizes must match the archive layout. Returns true only if
     /// every file completed and no bytes are left over.
     /// </summary>
-    public override bool DecodeAllFile(out int currentDecord, out float percent)
+    public override bool DecodeAllFile(out int currentDecoded, out float percent)
     {
         m_fileCount = m_fileList == null ? 0 : m_fileList.Count;
-        currentDecord = 0;
+        currentDecoded = 0;
         percent = 0;
 
         int readCount = 0;
@@ -75,8 +75,8 @@ public class CompressListByList : CompressList
                 fileInfo.Dispose();
                 fileInfo = null;
 
-                ++currentDecord;
-                percent = (float)currentDecord / m_fileCount;
+                ++currentDecoded;
+                percent = (float)currentDecoded / m_fileCount;
             }
             // This is set before the end-of-stream check, so IsCompleted can be true while the
             // method returns false.

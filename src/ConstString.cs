@@ -65,7 +65,7 @@ public enum eRecordEnum : int{
 	PreLoad = 4,
 	//加载逻辑脚本中
 	EnterLogin = 5,
-	ExcuteSDK = 6,
+	ExecuteSDK = 6,
 	//完成登陆
 	SDKLoginComplete = 7,
 	//获取服务器列表

@@ -49,7 +49,7 @@ public class CreateITween : MonoBehaviour {
 
 	#endregion
 
-	#region private methodes.
+	#region private methods.
 
 	private  void onCompleted( params object[] args )
 	{

@@ -143,10 +143,10 @@ public sealed class GameRoot : MonoBehaviour {
 	public static string MD5(string data)
 	{
 		MD5CryptoServiceProvider md5Tool = new MD5CryptoServiceProvider ();
-		byte[] bys=md5Tool.ComputeHash(Encoding.UTF8.GetBytes(data));
+		byte[] hash=md5Tool.ComputeHash(Encoding.UTF8.GetBytes(data));
 		// BitConverter yields "AB-CD-…", so the dashes are removed and the text lowercased into 32
 		// hex characters.
-		string str = BitConverter.ToString(bys);
+		string str = BitConverter.ToString(hash);
 		str=str.Replace("-","");
 		return str.ToLower();
 	}

@@ -319,7 +319,7 @@ public class PackTests : IDisposable
 
 			var manager = Manager(cdn.Url, lines.ToArray());
 			manager.CanLoadAsset = true;
-			manager.RegistSetPackVersion(p => order.Add(manager.ProgressCurrentFileName));
+			manager.RegisterSetPackVersion(p => order.Add(manager.ProgressCurrentFileName));
 			manager.CheckAssets();
 
 			manager.EnqueueMD5AssetPackList();
@@ -389,7 +389,7 @@ public class PackTests : IDisposable
 		object result = null;
 		Assert.False(manager.LoadAssets(r => result = r));
 		Assert.Equal(true, result);
-		manager.RegistSetPackVersion(r => result = "set");
+		manager.RegisterSetPackVersion(r => result = "set");
 		Assert.Equal("set", result);
 		Assert.True(manager.CheckAssets());
 		Assert.Equal(0, manager.PackCount);
