@@ -219,26 +219,26 @@ public class AssetPackDownloadTaskEx : IDisposable
                 {
                     useByOtherPack = ignoreList.ContainsKey(item.Key);
                 }
-                string saveDirect = m_pack.saveDirect;
-                // An empty saveDirect or file key throws here. The catch logs it and the result
+                string saveDirectory = m_pack.saveDirectory;
+                // An empty saveDirectory or file key throws here. The catch logs it and the result
                 // stays false.
-                if (!saveDirect[saveDirect.Length - 1].Equals('/'))
+                if (!saveDirectory[saveDirectory.Length - 1].Equals('/'))
                 {
-                    saveDirect += "/";
+                    saveDirectory += "/";
                 }
                 string fileName = item.Key.Replace('\\', '/');
                 if(fileName[0].Equals('/'))
                 {
                     fileName = fileName.Remove(0, 1);
                 }
-                // Rejects entries such as "../x" that resolve outside saveDirect. The throw aborts
+                // Rejects entries such as "../x" that resolve outside saveDirectory. The throw aborts
                 // the whole pack.
-                if (!IsInsideDirectory(saveDirect, saveDirect + fileName))
+                if (!IsInsideDirectory(saveDirectory, saveDirectory + fileName))
                 {
                     throw new IOException("Pack : " + m_pack.assetName + ". File path is outside save directory : " + item.Key);
                 }
 
-                AssetInfoEx info = new AssetInfoEx("", saveDirect + fileName, item.Value.size, true, useByOtherPack);
+                AssetInfoEx info = new AssetInfoEx("", saveDirectory + fileName, item.Value.size, true, useByOtherPack);
                 fileInfoList.Add(info);
 
                 // Keys are recorded as they appear in the decode block, before the slashes are
@@ -306,9 +306,9 @@ public class AssetPackDownloadTaskEx : IDisposable
         return result;
     }
 
-    private static bool IsInsideDirectory(string baseDirect, string filePath)
+    private static bool IsInsideDirectory(string baseDirectory, string filePath)
     {
-        string basePath = Path.GetFullPath(baseDirect).Replace('\\', '/');
+        string basePath = Path.GetFullPath(baseDirectory).Replace('\\', '/');
         // The trailing slash keeps "/a/bc" from counting as inside "/a/b". The comparison is
         // ordinal and case-sensitive.
         if (!basePath.EndsWith("/")) basePath += "/";
@@ -328,9 +328,9 @@ public class AssetPackDownloadTaskEx : IDisposable
         if (m_decode != null) m_decode.DeletedFile();
     }
 
-    public void SaveDecode(string direct)
+    public void SaveDecode(string directory)
     {
-        if (m_decode != null) m_decode.Save(direct + "/" + PackName + ".ini");
+        if (m_decode != null) m_decode.Save(directory + "/" + PackName + ".ini");
     }
 
     private void ReDown()

@@ -16,15 +16,15 @@ public struct AssetInfoStruct
     public string downloadUrl;
     public string localPath;
     public string assetName;
-    public string saveDirect;
+    public string saveDirectory;
     public long packSize;
     public long decodeSize;
 
-    public AssetInfoStruct(string assetName, string md5, string saveDirect, string local, string url, long pSize,long dSize)
+    public AssetInfoStruct(string assetName, string md5, string saveDirectory, string local, string url, long pSize,long dSize)
     {
         this.assetName = assetName;
         this.md5Code = md5;
-        this.saveDirect = saveDirect;
+        this.saveDirectory = saveDirectory;
         this.localPath = local;
         this.downloadUrl = url;
         this.packSize = pSize;
